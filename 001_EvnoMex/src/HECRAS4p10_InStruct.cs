@@ -98,8 +98,8 @@ namespace EvnoMex
 
                 if (bFields[0])
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str[0] + "=", out line, bFields[0], ref prevLine, ref bLinePrevious,
-                       1, out sValues, out msg, ref bytesCount)) { return msg; }
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str[0] + "=", ref line, bFields[0], ref prevLine, ref bLinePrevious,
+                       1, out sValues, ref msg, ref bytesCount)) { return msg; }
                     this.NodePhoto = sValues[0];
                     bFields = HECRAS4p10_File.ReadStringAfterEq(reader, str, out line, ref prevLine, ref bLinePrevious, ref bytesCount);
                 }
@@ -121,26 +121,26 @@ namespace EvnoMex
                 }
                 if (bFields[2])
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str[2] + "=", out line, bFields[2], ref prevLine, ref bLinePrevious,
-                        1, out sValues, out msg, ref bytesCount))
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str[2] + "=", ref line, bFields[2], ref prevLine, ref bLinePrevious,
+                        1, out sValues, ref msg, ref bytesCount))
                     { return msg; }
                     this.NodeName = sValues[0];
                     bFields = HECRAS4p10_File.ReadStringAfterEq(reader, str, out line, ref prevLine, ref bLinePrevious, ref bytesCount);
                 }
                 if (bFields[3])
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str[3] + "=", out line, bFields[3], ref prevLine, ref bLinePrevious,
-                        1, out sValues, out msg, ref bytesCount))
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str[3] + "=", ref line, bFields[3], ref prevLine, ref bLinePrevious,
+                        1, out sValues, ref msg, ref bytesCount))
                     { return msg; }
                     this.LastEdited = sValues[0];
                 }
 
-                if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "IW Pilot Flow=", out line, false, ref prevLine, ref bLinePrevious,
-                       1, out sValues, out fValues, out msg, ref bytesCount)) { return msg; }
+                if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "IW Pilot Flow=", ref line, false, ref prevLine, ref bLinePrevious,
+                       1, out sValues, out fValues, ref msg, ref bytesCount)) { return msg; }
                 this.IwPilotFlow = fValues[0];
 
-                if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "#Inline Weir SE=", out line, false, ref prevLine, ref bLinePrevious,
-                       1, out sValues, out ia, out msg, ref bytesCount)) { return msg; }
+                if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "#Inline Weir SE=", ref line, false, ref prevLine, ref bLinePrevious,
+                       1, out sValues, out ia, ref msg, ref bytesCount)) { return msg; }
                 this.nStaElev = ia[0];
 
                 this.StaE = new float[this.nStaElev];
@@ -152,7 +152,7 @@ namespace EvnoMex
                     // row holds only the remaining pairs, e.g. 12 points give rows of 5, 5 and 2
                     // pairs, with the last read as 4 values.
                     if (ist + 4 >= this.nStaElev) n5 = (this.nStaElev - ist) * 2;
-                    HECRAS4p10_File.ReadValuesFx(reader, label, 8, n5, ref bLinePrevious, out sValues, out fValues, out msg, ref bytesCount);
+                    HECRAS4p10_File.ReadValuesFx(reader, label, 8, n5, ref bLinePrevious, out sValues, out fValues, ref msg, ref bytesCount);
                     int i0 = ist;
                     for (int k = 0; k < n5; k += 2)
                     {
@@ -166,8 +166,8 @@ namespace EvnoMex
                 // the numeric line after it fills WeirParam, replacing the array and the defaults
                 // set in the constructor.
                 prevLine = reader.ReadLine();
-                if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "", out line, false, ref prevLine, ref bLinePrevious,
-                       this.WeirParam.Length, out sValues, out this.WeirParam, out msg, ref bytesCount)) { return msg; }
+                if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "", ref line, false, ref prevLine, ref bLinePrevious,
+                       this.WeirParam.Length, out sValues, out this.WeirParam, ref msg, ref bytesCount)) { return msg; }
 
 
                 bool bGate = true;
@@ -183,8 +183,8 @@ namespace EvnoMex
                         // Up to 20 gates fit in the arrays sized by the constructor; there is no
                         // bound check against that size.
                         this.GateParam[this.nGates] = new string[23];
-                        if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "", out line, false, ref prevLine, ref bLinePrevious,
-                            this.GateParam[this.nGates].Length, out this.GateParam[this.nGates], out msg, ref bytesCount)) { return msg; }
+                        if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "", ref line, false, ref prevLine, ref bLinePrevious,
+                            this.GateParam[this.nGates].Length, out this.GateParam[this.nGates], ref msg, ref bytesCount)) { return msg; }
                         // Field 13 of the gate record is the opening count and sets how many
                         // station values follow.
                         int noOpen = int.Parse(this.GateParam[this.nGates][13]);
@@ -196,7 +196,7 @@ namespace EvnoMex
                         for (int ist = 0; ist < noOpen; ist += n5)
                         {
                             if (ist + n5 - 1 >= noOpen) n5 = noOpen - ist;
-                            HECRAS4p10_File.ReadValuesFx(reader, label, 8, n5, ref bLinePrevious, out sValues, out fValues, out msg, ref bytesCount);
+                            HECRAS4p10_File.ReadValuesFx(reader, label, 8, n5, ref bLinePrevious, out sValues, out fValues, ref msg, ref bytesCount);
                             int i0 = ist;
 
                             for (int k = 0; k < n5; k++)
@@ -221,8 +221,8 @@ namespace EvnoMex
                         // Up to 20 culverts fit in the arrays sized by the constructor; there is
                         // no bound check against that size.
                         this.IWCulvParam[this.nIWCulvs] = new string[15];
-                        if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str[0] + "=", out line, bFields[0], ref prevLine, ref bLinePrevious,
-                           this.IWCulvParam[this.nIWCulvs].Length, out this.IWCulvParam[this.nIWCulvs], out msg, ref bytesCount))
+                        if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str[0] + "=", ref line, bFields[0], ref prevLine, ref bLinePrevious,
+                           this.IWCulvParam[this.nIWCulvs].Length, out this.IWCulvParam[this.nIWCulvs], ref msg, ref bytesCount))
                         { return msg; }
 
                         // Each culvert opening takes two station values, so the value count is
@@ -233,7 +233,7 @@ namespace EvnoMex
                         for (int ist = 0; ist < noOpen; ist += n5)
                         {
                             if (ist + n5 - 1 >= noOpen) n5 = noOpen - ist;
-                            if (!HECRAS4p10_File.ReadValuesFx(reader, label, 8, n5, ref bLinePrevious, out sValues, out fValues, out msg, ref bytesCount)) { return msg; }
+                            if (!HECRAS4p10_File.ReadValuesFx(reader, label, 8, n5, ref bLinePrevious, out sValues, out fValues, ref msg, ref bytesCount)) { return msg; }
                             int i0 = ist;
 
                             for (int k = 0; k < n5; k++)
@@ -242,15 +242,15 @@ namespace EvnoMex
                                 i0++;
                             }
                         }
-                        if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "IW Culv Bottom n=", out line, false, ref prevLine, ref bLinePrevious,
-                           1, out sValues, out fValues, out msg, ref bytesCount)) { return msg; }
+                        if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "IW Culv Bottom n=", ref line, false, ref prevLine, ref bLinePrevious,
+                           1, out sValues, out fValues, ref msg, ref bytesCount)) { return msg; }
                         this.IWCulvBottom_n[this.nIWCulvs] = fValues[0];
                         string[] str2 = new string[] { "IW Culv Bottom Depth", "IW Culv Depth Blocked" };
                         bool[] bFields2 = HECRAS4p10_File.ReadStringAfterEq(reader, str2, out line, ref prevLine, ref bLinePrevious, ref bytesCount);
                         if (bFields2[0])
                         {
-                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, bFields2[0] + "=", out line, bFields2[0], ref prevLine, ref bLinePrevious,
-                            1, out sValues, out fValues, out msg, ref bytesCount))
+                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, bFields2[0] + "=", ref line, bFields2[0], ref prevLine, ref bLinePrevious,
+                            1, out sValues, out fValues, ref msg, ref bytesCount))
                             {
                                 return msg;
                             }
@@ -259,8 +259,8 @@ namespace EvnoMex
                         }
                         if (bFields2[1])
                         {
-                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, bFields2[1] + "=", out line, bFields2[1], ref prevLine, ref bLinePrevious,
-                            1, out sValues, out fValues, out msg, ref bytesCount))
+                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, bFields2[1] + "=", ref line, bFields2[1], ref prevLine, ref bLinePrevious,
+                            1, out sValues, out fValues, ref msg, ref bytesCount))
                             {
                                 return msg;
                             }
@@ -278,8 +278,8 @@ namespace EvnoMex
                 // the block after the culverts.
                 if (iProgramVersion >= 420)
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "Inline Weir Flap Gates=", out line, false, ref prevLine, ref bLinePrevious,
-                       1, out sValues, out ia, out msg, ref bytesCount)) { return msg; }
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, "Inline Weir Flap Gates=", ref line, false, ref prevLine, ref bLinePrevious,
+                       1, out sValues, out ia, ref msg, ref bytesCount)) { return msg; }
                     this.nFlapGates = ia[0];
                 }
             }

@@ -685,7 +685,7 @@ namespace EvnoMex
                     float sta = float.NaN;
                     // The river station may carry a '*' marker, which is stripped before parsing.
                     // An empty or unparsable station leaves the upstream end unconnected.
-                    if (this.LW_End[2].Length > 0) Math0D.TryParse(this.LW_End[2].Replace("*", ""), float.NaN, ref sta);
+                    if (this.LW_End[2].Length > 0) Math0D.TryParse(this.LW_End[2].Replace("*", ""), float.NaN, out sta);
                     if (!float.IsNaN(sta))
                     {
                         int kX = HECRAS4p10_Xsection.GetKSA(this.LW_End[0], this.LW_End[1], sta, xS, nXS);

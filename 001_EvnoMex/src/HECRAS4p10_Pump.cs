@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Globalization;
-using System.Windows.Forms;
 
 namespace EvnoMex
 {
@@ -160,7 +159,7 @@ namespace EvnoMex
           ref s2, ref wasReadingError, 1, out stArray, ref txt, ref bytesCount);
             if (!ok)
               return txt;
-            Math0D.TryParse(stArray[0], 0f, ref TWmin);
+            Math0D.TryParse(stArray[0], 0f, out TWmin);
           }
           else if (ok2[1])
           {
@@ -401,7 +400,7 @@ namespace EvnoMex
         // '*' is stripped before parsing the river station. If the station does not parse, no
         // connection is made.
         if (PS_From[2].Length > 0)
-          Math0D.TryParse(PS_From[2].Replace("*", ""), float.NaN, ref rs);
+          Math0D.TryParse(PS_From[2].Replace("*", ""), float.NaN, out rs);
         if (!float.IsNaN(rs))
         {
           int kXs = HECRAS4p10_Xsection.GetKSA(PS_From[0], PS_From[1], rs, xS, nXS);
@@ -440,7 +439,7 @@ namespace EvnoMex
       {
         float rs = float.NaN;
         if (PS_To[2].Length > 0)
-          Math0D.TryParse(PS_To[2].Replace("*", ""), float.NaN, ref rs);
+          Math0D.TryParse(PS_To[2].Replace("*", ""), float.NaN, out rs);
         if (!float.IsNaN(rs))
         {
           int kXs = HECRAS4p10_Xsection.GetKSA(PS_To[0], PS_To[1], rs, xS, nXS);
