@@ -65,18 +65,12 @@ namespace LSPlib
 
         /// <summary>
         /// The point at distance dist along the polyline from its start. p1 gets the vertex that
-        /// starts the segment holding the point and direction the unit direction of that segment.
-        /// A dist outside the polyline is held at its nearer end. Example: (0,0), (10,0), (10,10)
-        /// with dist 15 give (10,5), p1 (10,0) and direction (0,1).
+        /// starts the segment holding the point and direction the unit normal to the left of that
+        /// segment, looking along it. A dist outside the polyline is held at its nearer end.
+        /// Example: (0,0), (10,0), (10,10) with dist 15 give (10,5), p1 (10,0) and direction (-1,0).
         /// </summary>
         public PointL GetPointFromPerimeter(double dist, ref PointL p1, ref PointL direction)
         {
-            if (nP == 0)
-            {
-                p1 = new PointL(double.NaN, double.NaN);
-                direction = new PointL(double.NaN, double.NaN);
-                return new PointL(double.NaN, double.NaN);
-            }
             // k is the last segment with some length that starts at or before dist, so that
             // zero-length segments give no direction.
             int k = -1;
@@ -105,7 +99,6 @@ namespace LSPlib
             if (t > len)
                 t = len;
             p1 = P[k].Copy();
-            // The direction is the unit normal to the left of the line, looking along it.
             direction = new PointL(-uy, ux);
             return new PointL(P[k].X + ux * t, P[k].Y + uy * t);
         }
