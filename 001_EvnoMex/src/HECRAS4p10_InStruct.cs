@@ -508,10 +508,10 @@ namespace EvnoMex
             if (bHasProfile)
             {
                 this.nStaElev = this.StaE.Length;
-                // The formula values above were already multiplied by fElev, and this multiplies
-                // the profile by fElev a second time.
-                this.StaE = Math1D.RoundD(Math1D.MultFactor(this.StaE, fElev), 3);
-                this.Elev = Math1D.RoundD(Math1D.MultFactor(this.Elev, fElev), 3);
+                // The formula values above were already multiplied by fElev, so only the
+                // profiles of types 0 and 1 are scaled here.
+                this.StaE = Math1D.RoundD(Math1D.MultFactor(this.StaE, W.type <= 1 ? fElev : 1), 3);
+                this.Elev = Math1D.RoundD(Math1D.MultFactor(this.Elev, W.type <= 1 ? fElev : 1), 3);
             }
             else
             {

@@ -475,7 +475,7 @@ namespace EvnoMex
       float mwh = (float)Math.Round(P.PumpData_Discharge * fPwr,3);
 
       //PUMP GROUPS DATA :
-      int gr = nGroup;
+      int gr = nGroup > 0 ? nGroup - 1 : 0;
       bool ok;
       // A group is created only when none exists yet.
       if (nGroup == 0)
