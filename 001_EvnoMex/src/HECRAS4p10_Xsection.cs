@@ -989,7 +989,7 @@ namespace EvnoMex
                     }
                     if (seg.D12 > 0)
                     {
-                        double r = Xs.ProfileC1_X[kRightDefault] - Xs.ProfileC1_X[kLeftDefault] - seg.D12;
+                        double r = (Xs.ProfileC1_X[kRightDefault] - Xs.ProfileC1_X[kLeftDefault]) * fElev - seg.D12;
                         if (r != 0)
                             XS_GIS_CutLine[1] = XS_GIS_CutLine[1].VectorSum(seg.V12, r);
                     }
