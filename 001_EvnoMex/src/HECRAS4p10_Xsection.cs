@@ -893,9 +893,9 @@ namespace EvnoMex
                     Xs.ProfileC3_R[i + 1] = Math.Round(Mann[kMann], nDec);
             }
             //---
-            Xs.ProfileC4_M[0] = (byte) (Xs.ProfileC4_M[kIneff] | 1);
+            Xs.ProfileC4_M[kIneff] = (byte) (Xs.ProfileC4_M[kIneff] | 1);
             Xs.ProfileC4_M[kChannelMin] = (byte) (Xs.ProfileC4_M[kChannelMin] | 2);
-            Xs.ProfileC4_M[Xs.ProfileN - 1] = (byte) (Xs.ProfileC4_M[kIneff2] | 4);
+            Xs.ProfileC4_M[kIneff2] = (byte) (Xs.ProfileC4_M[kIneff2] | 4);
             if (oneLeftBank!=-1)
                 Xs.ProfileC4_M[oneLeftBank] = (byte) (Xs.ProfileC4_M[oneLeftBank] | 8);
             else
@@ -1272,6 +1272,7 @@ namespace EvnoMex
                     float.MaxValue, float.NaN);
                 Elev = elev2;
                 StaE = sta2;
+                nStaElev = sta2.Length;
             }
         }
 
