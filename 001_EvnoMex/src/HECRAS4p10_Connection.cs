@@ -878,7 +878,7 @@ namespace EvnoMex
             ChainageStr = defLen / 2;
             double jDist = defLen / 2;
             double dx = jDist;
-            double dy = 0;
+            double dy = jDist;
             double mX;
             double mY;
             double ang12 = 0;
