@@ -82,20 +82,21 @@ public class RecordReadTests
         Assert.Equal(0, xs.nStaMann);
     }
 
+    internal const string Reach = """
+        River Reach=Creek           ,Upper           
+        Reach XY= 3 
+                       0               0               3               4
+                       3              10
+        Rch Text X Y=1,2
+        Reverse River Text= 0 
+
+
+        """;
+
     [Fact]
     public void RiverReachChainagesRunAlongItsVertices()
     {
-        const string text = """
-            River Reach=Creek           ,Upper           
-            Reach XY= 3 
-                           0               0               3               4
-                           3              10
-            Rch Text X Y=1,2
-            Reverse River Text= 0 
-
-
-            """;
-        using var reader = Reader(text);
+        using var reader = Reader(Reach);
         long bytes = 0;
         var reach = new HECRAS4p10_RiverReach();
 

@@ -45,16 +45,7 @@ public class XsectionConversionTests
     [Fact]
     public void SectionOnAReachBecomesAMike11SectionWithBankStationAddedMarkersAndRoughness()
     {
-        using var reader = RecordReadTests.Reader("""
-            River Reach=Creek           ,Upper           
-            Reach XY= 3 
-                           0               0               3               4
-                           3              10
-            Rch Text X Y=1,2
-            Reverse River Text= 0 
-
-
-            """);
+        using var reader = RecordReadTests.Reader(RecordReadTests.Reach);
         long bytes = 0;
         var reach = new HECRAS4p10_RiverReach();
         Assert.Equal("", reach.Read(reader, reader.ReadLine(), ref bytes));
