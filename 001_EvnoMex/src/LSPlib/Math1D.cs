@@ -5,7 +5,7 @@ namespace LSPlib
 {
     /// <summary>
     /// Helpers on one-dimensional arrays. Each method returns a new array and leaves its
-    /// arguments unchanged; a null array gives null unless stated otherwise.
+    /// arguments unchanged.
     /// </summary>
     public static class Math1D
     {
@@ -103,8 +103,6 @@ namespace LSPlib
         /// <summary>Float copy of a double array.</summary>
         public static float[] ToFloat(double[] a)
         {
-            if (a == null)
-                return null;
             float[] b = new float[a.Length];
             for (int i = 0; i < a.Length; i++)
                 b[i] = (float)a[i];
@@ -114,8 +112,6 @@ namespace LSPlib
         /// <summary>Each element rounded to the given number of decimals.</summary>
         public static float[] RoundD(float[] a, int decimals)
         {
-            if (a == null)
-                return null;
             float[] b = new float[a.Length];
             for (int i = 0; i < a.Length; i++)
                 b[i] = (float)Math.Round(a[i], decimals);
@@ -125,8 +121,6 @@ namespace LSPlib
         /// <summary>Each element multiplied by factor.</summary>
         public static float[] MultFactor(float[] a, float factor)
         {
-            if (a == null)
-                return null;
             float[] b = new float[a.Length];
             for (int i = 0; i < a.Length; i++)
                 b[i] = a[i] * factor;
@@ -136,8 +130,6 @@ namespace LSPlib
         /// <summary>Each element plus offset.</summary>
         public static float[] AddOffset(float[] a, float offset)
         {
-            if (a == null)
-                return null;
             float[] b = new float[a.Length];
             for (int i = 0; i < a.Length; i++)
                 b[i] = a[i] + offset;
@@ -147,8 +139,6 @@ namespace LSPlib
         /// <summary>Each element plus offset.</summary>
         public static double[] AddOffset(double[] a, double offset)
         {
-            if (a == null)
-                return null;
             double[] b = new double[a.Length];
             for (int i = 0; i < a.Length; i++)
                 b[i] = a[i] + offset;
@@ -158,16 +148,12 @@ namespace LSPlib
         /// <summary>Index of the first element equal to value, or -1.</summary>
         public static int FindFirstIndex(int[] a, int value)
         {
-            if (a == null)
-                return -1;
             return Array.IndexOf(a, value);
         }
 
         /// <summary>Index of the first element equal to value, or -1.</summary>
         public static int FindFirstIndex(float[] a, float value)
         {
-            if (a == null)
-                return -1;
             for (int i = 0; i < a.Length; i++)
                 if (a[i] == value)
                     return i;
@@ -177,8 +163,6 @@ namespace LSPlib
         /// <summary>Index of the last element equal to value, or -1.</summary>
         public static int FindLastIndex(float[] a, float value)
         {
-            if (a == null)
-                return -1;
             for (int i = a.Length - 1; i >= 0; i--)
                 if (a[i] == value)
                     return i;
@@ -194,8 +178,6 @@ namespace LSPlib
         /// </summary>
         public static float[] FindIndex(float[] x, float[] values)
         {
-            if (x == null || values == null)
-                return null;
             float[] res = new float[values.Length];
             int n = x.Length;
             for (int k = 0; k < values.Length; k++)
@@ -260,8 +242,6 @@ namespace LSPlib
         /// </summary>
         public static float[] DeleteRepeated(float[] a, float tol, int keep, float maxSpan)
         {
-            if (a == null)
-                return null;
             List<float> sorted = new List<float>(a.Length);
             foreach (float v in a)
                 if (!float.IsNaN(v))
@@ -286,8 +266,6 @@ namespace LSPlib
         /// </summary>
         public static float[] InsertNew(float[] a, float value, float tol)
         {
-            if (a == null)
-                return float.IsNaN(value) ? null : new float[] { value };
             if (float.IsNaN(value))
                 return Copy(a);
             for (int i = 0; i < a.Length; i++)
@@ -312,8 +290,6 @@ namespace LSPlib
         /// </summary>
         public static float[] Resampling(float[] y, float[] x, float[] xNew, float maxDistBefore, float maxDistAfter, float noValue)
         {
-            if (y == null || x == null || xNew == null)
-                return null;
             int n = Math.Min(x.Length, y.Length);
             float[] res = new float[xNew.Length];
             int i = 0;
@@ -358,8 +334,6 @@ namespace LSPlib
         /// <summary>Only the elements of a within [lo, hi], in their order.</summary>
         public static float[] DeleteBound(float[] a, float lo, float hi)
         {
-            if (a == null)
-                return null;
             List<float> res = new List<float>(a.Length);
             foreach (float v in a)
                 if (lo <= v && v <= hi)
@@ -370,8 +344,6 @@ namespace LSPlib
         /// <summary>Each element of a moved into [lo, hi]: below lo gives lo, above hi gives hi.</summary>
         public static float[] Bound(float[] a, float lo, float hi)
         {
-            if (a == null)
-                return null;
             float[] b = new float[a.Length];
             for (int i = 0; i < a.Length; i++)
                 b[i] = a[i] < lo ? lo : (a[i] > hi ? hi : a[i]);

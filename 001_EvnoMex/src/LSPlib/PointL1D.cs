@@ -21,8 +21,6 @@ namespace LSPlib
         /// <summary>The points (x[i], y[i]) for every index of the shorter array.</summary>
         public static PointL[] GetPointLArray(double[] x, double[] y)
         {
-            if (x == null || y == null)
-                return null;
             int n = Math.Min(x.Length, y.Length);
             PointL[] p = new PointL[n];
             for (int i = 0; i < n; i++)
@@ -33,11 +31,7 @@ namespace LSPlib
         /// <summary>The first n points (x[i], z[i]).</summary>
         public static PointL[] GetPointLArray(float[] x, float[] z, int n)
         {
-            if (x == null || z == null)
-                return null;
             n = Math.Min(n, Math.Min(x.Length, z.Length));
-            if (n < 0)
-                n = 0;
             PointL[] p = new PointL[n];
             for (int i = 0; i < n; i++)
                 p[i] = new PointL(x[i], z[i]);

@@ -14,7 +14,7 @@ namespace LSPlib
         /// <summary>The polyline through copies of the points p.</summary>
         public PolylineL(PointL[] p)
         {
-            P = p == null ? new PointL[0] : PointL1D.Copy(p);
+            P = PointL1D.Copy(p);
             nP = P.Length;
         }
 
@@ -25,14 +25,11 @@ namespace LSPlib
         public PolylineL(PointL[] p, double tol)
         {
             List<PointL> kept = new List<PointL>();
-            if (p != null)
+            foreach (PointL q in p)
             {
-                foreach (PointL q in p)
-                {
-                    if (kept.Count > 0 && Dist(kept[kept.Count - 1], q) <= tol)
-                        continue;
-                    kept.Add(q.Copy());
-                }
+                if (kept.Count > 0 && Dist(kept[kept.Count - 1], q) <= tol)
+                    continue;
+                kept.Add(q.Copy());
             }
             P = kept.ToArray();
             nP = P.Length;
@@ -41,7 +38,7 @@ namespace LSPlib
         /// <summary>The polyline through the points (x[i], y[i]).</summary>
         public PolylineL(double[] x, double[] y)
         {
-            P = PointL1D.GetPointLArray(x, y) ?? new PointL[0];
+            P = PointL1D.GetPointLArray(x, y);
             nP = P.Length;
         }
 

@@ -34,12 +34,10 @@ namespace LSPlib
 
         /// <summary>
         /// True when p lies on the segment within tol. dist is then the distance from P1 along
-        /// the segment to p. A point with NaN coordinates is never on it.
+        /// the segment to p.
         /// </summary>
         public bool IsPointOnSegment(PointL p, double tol, ref double dist)
         {
-            if (p == null || double.IsNaN(p.X) || double.IsNaN(p.Y))
-                return false;
             double dx = p.X - p1.X, dy = p.Y - p1.Y;
             if (D12 == 0)
             {
