@@ -133,6 +133,7 @@ namespace EvnoMex
           if (!ok)
             return txt;
           ReachUpstrSA = stArray[0];
+          ok2 = HECRAS4p10_File.ReadStringAfterEq(reader, arrLbl_SA, out s1, ref s2, ref wasReadingError, ref bytesCount);
         }
         if (ok2[1])
         {

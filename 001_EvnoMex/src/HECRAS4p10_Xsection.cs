@@ -509,7 +509,7 @@ namespace EvnoMex
                     while (loc[2])
                     {
                         if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[2] + "=", ref lineLabel,
-                            loc[1], ref line, ref okP, 1, out sValues, out fValues, ref MSG, ref bytesCount))
+                            loc[2], ref line, ref okP, 1, out sValues, out fValues, ref MSG, ref bytesCount))
                             return MSG;
                         Vert_n_Sta[nVert_n_Sta] = fValues[0];
                         Vert_n[nVert_n_Sta] = new float[nVert_n_Elev];
