@@ -12,10 +12,11 @@ public class BranchConversionTests
     // Elevation-volume curve in ac-ft: 2 * (0.1 - 0) / (102 - 100) * 43560 = 4356 ft2 = 66 squared.
     static string Pond(string curve = "3\n     100       0     101   0.025     102     0.1") => $"""
         Storage Area=Pond            ,100.5,200.5
-        Storage Area Surface Line= 3
-                       0               0
-                       6               8
-                       9               4
+        Storage Area Surface Line= 4
+                       0               1
+                       2               0
+                       4               0
+                       6               1
         Storage Area Type= 1
         Storage Area Area=0
         Storage Area Min Elev=100
@@ -112,14 +113,14 @@ public class BranchConversionTests
         Assert.Equal(new[] { 204.0, 202, 202, 200, 200, 202, 202, 204 }, pond.ProfileC2_Z);
         Assert.Equal(new byte[] { 1, 0, 0, 2, 0, 0, 0, 4 }, pond.ProfileC4_M);
         Assert.Equal(("SA_Pond", 132.0), (pond.BranchName, pond.Chainage));
-        // Centre: mean of the surface line (5,4) x 10; the branch (66 x 2 long) runs along the
-        // line's first segment (0.6,0.8): 66 * 0.6 = 39.6, 66 * 0.8 = 52.8.
+        // Centre: mean of the surface line (3,0.5) x 10. The line that fits all four points runs
+        // east-west (its first two points lean south), so the branch (66 x 2 long) runs north.
         var br = sa[0].Br;
         Assert.Equal(new[] { 0.0, 132 }, br.PChainage);
-        Assert.Equal(10.4, br.Px[0], 9);
-        Assert.Equal(89.6, br.Px[1], 9);
-        Assert.Equal(-12.8, br.Py[0], 9);
-        Assert.Equal(92.8, br.Py[1], 9);
+        Assert.Equal(30, br.Px[0], 9);
+        Assert.Equal(30, br.Px[1], 9);
+        Assert.Equal(-61, br.Py[0], 9);
+        Assert.Equal(71, br.Py[1], 9);
 
         // Marsh: a box 4356 / 66 = 66 wide with walls 1 high over Min Elev 95, times 2; without a
         // surface line the branch runs east-west through XY x 10.
@@ -156,7 +157,7 @@ public class BranchConversionTests
     }
 
     [Fact]
-    public void ConnectionBecomesABranchAlongItsLineBetweenTwoStorageAreas()
+    public void ConnectionBecomesABranchAcrossItsLineBetweenTwoStorageAreas()
     {
         const string text = """
             Connection=Weir1           ,0.0,0.0
@@ -184,11 +185,17 @@ public class BranchConversionTests
 
         conn.GetM11Branch("Weir1", "T", 10, 2, 2, View, 0.1, sa, 2);
 
-        // A north-south line through (20,20) x 10 gives a north-south branch of length 2 along it.
+        // A north-south line through (20,20) x 10 gives an east-west branch of length 2 across it,
+        // and so does the same line with its points reversed.
         var br = conn.Br;
-        Assert.Equal(200, br.Px[0], 9);
-        Assert.Equal(200, br.Px[1], 9);
-        Assert.Equal(new[] { 199.0, 201 }, br.Py);
+        Assert.Equal(new[] { 199.0, 201 }, br.Px);
+        Assert.Equal(200, br.Py[0], 9);
+        Assert.Equal(200, br.Py[1], 9);
+        conn.YLine = new double[] { 30, 10 };
+        conn.GetM11Branch("Weir1", "T", 10, 2, 2, View, 0.1, sa, 2);
+        Assert.Equal(new[] { 199.0, 201 }, conn.Br.Px);
+        Assert.Equal(200, conn.Br.Py[0], 9);
+        br = conn.Br;
         Assert.Equal(1, conn.ChainageStr);
         Assert.Equal((true, "SA_Pond", 132.0), (br.OkConnUp, br.BranchNameConnUp, br.BranchChainConnUp));
         Assert.Equal((true, "SA_Marsh", 0.0), (br.OkConnDn, br.BranchNameConnDn, br.BranchChainConnDn));

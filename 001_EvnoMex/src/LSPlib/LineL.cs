@@ -3,25 +3,40 @@ using System;
 namespace LSPlib
 {
     /// <summary>
-    /// An unbounded straight line aX * x + aY * y = c, where (aX, aY) is its unit normal.
+    /// An unbounded straight line through a point along its unit direction (aX, aY), turned so
+    /// that aX >= 0.
     /// </summary>
     public class LineL
     {
-        /// <summary>Coefficients of x and y: the unit normal, to the right of the line's direction.</summary>
+        /// <summary>The unit direction of the line, with aX >= 0.</summary>
         public double aX, aY;
-        double c;
+        double x0, y0;
 
         /// <summary>
-        /// The line through the first two points. Example: (0,0) and (0,5), a north-south line,
-        /// give aX 1 and aY 0, the line x = 0.
+        /// The straight line that best fits all points: through their mean, along the axis of
+        /// their widest spread. Two points give the line through both. Example: (0,0) and (0,5),
+        /// a north-south line, give aX 0 (to rounding) and aY 1.
         /// </summary>
         public LineL(PointL[] p)
         {
-            double dx = p[1].X - p[0].X, dy = p[1].Y - p[0].Y;
-            double d = Math.Sqrt(dx * dx + dy * dy);
-            aX = dy / d;
-            aY = -dx / d;
-            c = aX * p[0].X + aY * p[0].Y;
+            foreach (PointL pt in p)
+            {
+                x0 += pt.X;
+                y0 += pt.Y;
+            }
+            x0 /= p.Length;
+            y0 /= p.Length;
+            double sxx = 0, syy = 0, sxy = 0;
+            foreach (PointL pt in p)
+            {
+                sxx += (pt.X - x0) * (pt.X - x0);
+                syy += (pt.Y - y0) * (pt.Y - y0);
+                sxy += (pt.X - x0) * (pt.Y - y0);
+            }
+            // Half of an angle in (-pi, pi], so the cosine is never negative.
+            double ang = Math.Atan2(2 * sxy, sxx - syy) / 2;
+            aX = Math.Cos(ang);
+            aY = Math.Sin(ang);
         }
 
         /// <summary>
@@ -33,7 +48,8 @@ namespace LSPlib
             double den = aX * line.aY - aY * line.aX;
             if (Math.Abs(den) < 1E-12)
                 return new PointL(double.NaN, double.NaN);
-            return new PointL((c * line.aY - aY * line.c) / den, (aX * line.c - c * line.aX) / den);
+            double t = ((line.x0 - x0) * line.aY - (line.y0 - y0) * line.aX) / den;
+            return new PointL(x0 + t * aX, y0 + t * aY);
         }
     }
 }
