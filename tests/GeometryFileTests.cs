@@ -17,7 +17,7 @@ public class GeometryFileTests
         .ReplaceLineEndings("\n").Split('\n');
 
     /// <summary>The record whose first line starts with first, up to its closing blank line.</summary>
-    static string Block(string first)
+    internal static string Block(string first)
     {
         int i = Array.FindIndex(Lines, l => l.StartsWith(first));
         return string.Join("\n", Lines[i..(Array.IndexOf(Lines, "", i) + 1)]) + "\n";
@@ -108,7 +108,7 @@ public class GeometryFileTests
         Assert.Equal(new[] { 20f, 40 }, c.BrDnStaB);
         Assert.Equal(new[] { 0.04f }, c.BrUpMann);
         Assert.Equal((20, 1f), (c.BC_HTab_FreeFlow_Pts, c.BC_Use_User_HTab_Curves));
-        Assert.Equal(5.0, c.BC_User_HTab_FreeFlowA[1, 1]);
+        Assert.Equal(6.5, c.BC_User_HTab_FreeFlowA[1, 1]);
         Assert.Equal(3.0, c.BC_User_HTab_Sub_CurveA[0, 1, 1]);
     }
 

@@ -80,6 +80,12 @@ public class RecordReadTests
         Assert.Contains("#Mann=", msg);
         Assert.Equal(6, xs.nStaElev);
         Assert.Equal(0, xs.nStaMann);
+
+        // A missing yes/no label gives the same message alone.
+        using var reader = Reader(GeometryFileTests.Block("Connection=").Replace("Conn Use RC Family=True\n", ""));
+        long bytes = 0;
+        msg = new HECRAS4p10_Connection().Read(reader, reader.ReadLine(), ref bytes, 500);
+        Assert.EndsWith("line starting with 'Conn Use RC Family=' not found, found 'Conn OverFlow Method 2D=True'.", msg);
     }
 
     internal const string Reach = """

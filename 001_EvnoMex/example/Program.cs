@@ -7,7 +7,7 @@ using EvnoMex;
 
 // Reads a HEC-RAS geometry file record by record, writes every record back with its own class
 // (other lines are copied as they are), then links reaches and junctions and converts each
-// cross-section to MIKE 11:
+// cross-section that read without a message to MIKE 11:
 //   dotnet run --project 001_EvnoMex/example -- <in.g01> <out.g01>
 if (args.Length < 2)
 {
@@ -57,7 +57,8 @@ while ((line = reader.ReadLine()) != null)
             case "1":
                 var x = new HECRAS4p10_Xsection(names, k, -1);
                 msg = x.Read(reader, s, f, ref bytes, version);
-                sections.Add(x);
+                if (msg.Length == 0)
+                    sections.Add(x);
                 (type, write) = ("Cross-section", () => x.Write(writer, version));
                 break;
             case "2":

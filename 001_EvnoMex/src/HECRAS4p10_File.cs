@@ -117,7 +117,7 @@ namespace EvnoMex
         {
             bool ok = ReadValuesAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n,
                 out sValues, ref msg, ref bytesCount);
-            values = ParseBools(sValues);
+            values = ok ? ParseBools(sValues) : new bool[n];
             return ok;
         }
 

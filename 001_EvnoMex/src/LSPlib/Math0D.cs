@@ -27,12 +27,16 @@ namespace LSPlib
         /// Formats value with at most maxDecimals and at least minDecimals decimals, dropping
         /// decimals while the text is longer than width, and pads it left to width. With
         /// noLeadingZero "0.035" becomes ".035" and "-0.5" becomes "-.5"; zero stays "0".
-        /// Example: 12.34567 with 4, 0, 8 gives " 12.3457". NaN gives "NaN".
+        /// Example: 12.34567 with 4, 0, 8 gives " 12.3457". NaN gives "NaN". A value that is
+        /// exactly a float goes through that float's shortest text first, so 0.1f is formatted
+        /// as 0.1 and not as the nearest double, 0.100000001490116.
         /// </summary>
         public static string ToStringPad(double value, int maxDecimals, int minDecimals, int width, bool noLeadingZero = true)
         {
             if (double.IsNaN(value))
                 return "NaN".PadLeft(width);
+            if ((float)value == value)
+                value = double.Parse(((float)value).ToString("R", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             if (minDecimals < 0)
                 minDecimals = 0;
             if (maxDecimals < minDecimals)
@@ -45,17 +49,6 @@ namespace LSPlib
                     break;
             }
             return s.PadLeft(width);
-        }
-
-        /// <summary>
-        /// Float form of ToStringPad. The value goes through its shortest text first, so 0.1f
-        /// is formatted as 0.1 and not as the nearest double, 0.100000001490116.
-        /// </summary>
-        public static string ToStringPad(float value, int maxDecimals, int minDecimals, int width, bool noLeadingZero = true)
-        {
-            double d = float.IsNaN(value) || float.IsInfinity(value) ? value :
-                double.Parse(value.ToString("R", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
-            return ToStringPad(d, maxDecimals, minDecimals, width, noLeadingZero);
         }
 
         /// <summary>
