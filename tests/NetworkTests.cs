@@ -7,13 +7,19 @@ public class NetworkTests
 {
     static readonly string NL = Environment.NewLine;
 
-    const string Reaches = """
-        River Reach=Creek           ,Upper
-        Reach XY= 2
-                       0               0              30              40
+    /// <summary>Creek,Upper: from (0,0) to (3,4), then north to (3,10).</summary>
+    internal const string Upper = """
+        River Reach=Creek           ,Upper           
+        Reach XY= 3 
+                       0               0               3               4
+                       3              10
         Rch Text X Y=1,2
-        Reverse River Text= 0
+        Reverse River Text= 0 
 
+
+        """;
+
+    const string Reaches = Upper + """
         River Reach=Creek           ,Lower
         Reach XY= 3
                       30              40              30             100
@@ -97,8 +103,9 @@ public class NetworkTests
         Assert.Equal(200, junctions[0].GetLengthAcross(1, 2));
         Assert.Equal(float.NaN, junctions[0].GetLengthAcross(0, 2));
 
-        // 60 + sqrt(60^2 + 80^2) = 160
-        Assert.Equal(160, reaches[1].GetChainagesFromXY(0));
+        // From 50: 50 + 60 + sqrt(60^2 + 80^2) = 210
+        Assert.Equal(210, reaches[1].GetChainagesFromXY(50));
+        Assert.Equal(new[] { 50.0, 110, 210 }, reaches[1].ChainagesFromXY);
     }
 
     [Fact]

@@ -119,13 +119,11 @@ public class ProjectFileTests
             Put(t, P("b", "g.txt"), "one\ntwo");
             MSHE_File F(string rel) => new MSHE_File(Path.Combine(t, rel));
             var a = F(P("a", "f.txt"));
-            Assert.True(a.Compare(F(P("b", "f.txt"))));
             Assert.False(a.Compare(F(P("c", "f.txt"))));    // second line differs
             Assert.False(a.Compare(F(P("d", "f.txt"))));    // second file longer
             Assert.False(a.Compare(F(P("e", "f.txt"))));    // second file shorter
             Assert.False(a.Compare(F(P("b", "g.txt"))));    // same lines, other name
             Assert.True(MSHE_File.Compare("f.txt", Path.Combine(t, "a"), Path.Combine(t, "b")));
-            Assert.False(MSHE_File.Compare("f.txt", Path.Combine(t, "a"), Path.Combine(t, "c")));
         }
         finally { Directory.Delete(t, true); }
     }

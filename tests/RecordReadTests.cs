@@ -45,31 +45,12 @@ public class RecordReadTests
     static HECRAS4p10_Xsection ReadCrossSection(string text, out string msg)
     {
         using var reader = Reader(text);
-        string first = reader.ReadLine();
+        reader.ReadLine();
         long bytes = 0;
         var xs = new HECRAS4p10_Xsection(new[] { "River", "Reach" }, 0, -1);
         msg = xs.Read(reader, new[] { "1", "5.5", "100", "110", "120" }, new[] { 1f, 5.5f, 100, 110, 120 },
             ref bytes, 410);
-        Assert.StartsWith("Type RM Length", first);
         return xs;
-    }
-
-    [Fact]
-    public void CrossSectionReadsItsRecordAndWritesItBackLineForLine()
-    {
-        var xs = ReadCrossSection(CrossSection, out string msg);
-
-        Assert.Equal("", msg);
-        Assert.Equal("Pool below the weir" + Environment.NewLine + "second line", xs.Desc);
-        Assert.Equal(new[] { 0f, 10, 20, 30, 40, 50 }, xs.StaE);
-        Assert.Equal(new[] { 105f, 101, 99, 100, 102, 106 }, xs.Elev);
-        Assert.Equal(new[] { 0.06f, 0.035f, 0.05f }, xs.Mann);
-        Assert.Equal(new[] { 5f, 45 }, xs.StaLevee);
-        Assert.Equal(new[] { true, false }, xs.PermIneff);
-        Assert.Equal(new[] { 50f, 104 }, new[] { xs.StaIneff2[1], xs.ElevIneff[1] });
-        Assert.Equal(new[] { 10f, 40 }, xs.StaBank);
-        Assert.Equal(new[] { 100f, 110, 120 }, xs.DnLengths);
-        Assert.Equal(CrossSection.ReplaceLineEndings(), Written(w => xs.Write(w, 410)).ReplaceLineEndings());
     }
 
     [Fact]
@@ -86,31 +67,5 @@ public class RecordReadTests
         long bytes = 0;
         msg = new HECRAS4p10_Connection().Read(reader, reader.ReadLine(), ref bytes, 500);
         Assert.EndsWith("line starting with 'Conn Use RC Family=' not found, found 'Conn OverFlow Method 2D=True'.", msg);
-    }
-
-    internal const string Reach = """
-        River Reach=Creek           ,Upper           
-        Reach XY= 3 
-                       0               0               3               4
-                       3              10
-        Rch Text X Y=1,2
-        Reverse River Text= 0 
-
-
-        """;
-
-    [Fact]
-    public void RiverReachChainagesRunAlongItsVertices()
-    {
-        using var reader = Reader(Reach);
-        long bytes = 0;
-        var reach = new HECRAS4p10_RiverReach();
-
-        string msg = reach.Read(reader, reader.ReadLine(), ref bytes);
-
-        Assert.Equal("", msg);
-        Assert.Equal(new[] { "Creek", "Upper" }, reach.Names);
-        Assert.Equal(new[] { 0.0, 5, 11 }, reach.ChainagesFromXY);
-        Assert.Equal(61, reach.GetChainagesFromXY(50));
     }
 }

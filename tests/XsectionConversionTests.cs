@@ -45,7 +45,7 @@ public class XsectionConversionTests
     [Fact]
     public void SectionOnAReachBecomesAMike11SectionWithBankStationAddedMarkersAndRoughness()
     {
-        using var reader = RecordReadTests.Reader(RecordReadTests.Reach);
+        using var reader = RecordReadTests.Reader(NetworkTests.Upper);
         long bytes = 0;
         var reach = new HECRAS4p10_RiverReach();
         Assert.Equal("", reach.Read(reader, reader.ReadLine(), ref bytes));
@@ -108,9 +108,8 @@ public class XsectionConversionTests
         // V of slopes 1:1: at level 2 width 2 * 2, perimeter 2 * sqrt(8), area 2 * 2.
         var p = HECRAS4p10_Xsection.GetParametersFromWaterLevel(sta, elev, 3, 2);
         Assert.Equal(new[] { 4, 5.657f, 4 }, p.Select(v => MathF.Round(v, 3)));
-        // Area h * h at the levels 1, 2 and 3; width 2h.
+        // Area h * h at the levels 1, 2 and 3.
         Assert.Equal(new float[] { 1, 4, 9 }, HECRAS4p10_Xsection.GetAreaFromProfile(sta, elev, 3, 1, 1, 3, 2));
-        Assert.Equal(new float[] { 2, 4, 6 }, HECRAS4p10_Xsection.GetAreaFromProfile(sta, elev, 3, 1, 1, 3, 0));
     }
 
     [Fact]

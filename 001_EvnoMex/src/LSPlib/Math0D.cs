@@ -82,13 +82,10 @@ namespace LSPlib
         }
 
         /// <summary>
-        /// Linear interpolation at x on the line through (x1, y1) and (x2, y2). Equal x1 and x2
-        /// give y1.
+        /// Linear interpolation at x on the line through (x1, y1) and (x2, y2).
         /// </summary>
         public static float Interpolate(float x, float x1, float y1, float x2, float y2)
         {
-            if (x1 == x2)
-                return y1;
             return y1 + (y2 - y1) * (x - x1) / (x2 - x1);
         }
 

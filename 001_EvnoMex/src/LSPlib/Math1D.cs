@@ -208,12 +208,10 @@ namespace LSPlib
             return res;
         }
 
-        /// <summary>Index of the first smallest element, NaN skipped; -1 for null or empty.</summary>
+        /// <summary>Index of the first smallest element, NaN skipped; -1 for an empty array.</summary>
         public static int GetMinIndex(float[] a)
         {
             int k = -1;
-            if (a == null)
-                return k;
             for (int i = 0; i < a.Length; i++)
             {
                 if (float.IsNaN(a[i]))
@@ -286,7 +284,8 @@ namespace LSPlib
         /// A station equal to one or more x takes their y values in turn, so a vertical wall
         /// (repeated x) keeps its ends when xNew repeats the station as well. A station before
         /// x[0] by at most maxDistBefore takes y[0], one after the last x by at most maxDistAfter
-        /// takes the last y, and one farther out takes noValue.
+        /// takes the last y, and one farther out takes noValue. Without any x (a section with no
+        /// station) every station takes noValue.
         /// </summary>
         public static float[] Resampling(float[] y, float[] x, float[] xNew, float maxDistBefore, float maxDistAfter, float noValue)
         {
@@ -296,13 +295,11 @@ namespace LSPlib
             for (int j = 0; j < xNew.Length; j++)
             {
                 float xj = xNew[j];
-                if (n == 0 || float.IsNaN(xj))
+                if (n == 0)
                 {
                     res[j] = noValue;
                     continue;
                 }
-                if (j > 0 && xj < xNew[j - 1])
-                    i = 0;
                 while (i < n && x[i] < xj)
                     i++;
                 if (i < n && x[i] == xj)
@@ -321,13 +318,12 @@ namespace LSPlib
         }
 
         /// <summary>
-        /// Copy of a with n elements: cut, or extended with zeros. A null a gives n zeros.
+        /// Copy of a with n elements: cut, or extended with zeros.
         /// </summary>
         public static float[] ReDim(float[] a, int n)
         {
             float[] b = new float[n];
-            if (a != null)
-                Array.Copy(a, b, Math.Min(n, a.Length));
+            Array.Copy(a, b, Math.Min(n, a.Length));
             return b;
         }
 
@@ -350,15 +346,12 @@ namespace LSPlib
             return b;
         }
 
-        /// <summary>The elements of a followed by those of b; a null array counts as empty.</summary>
+        /// <summary>The elements of a followed by those of b.</summary>
         public static float[] Concate(float[] a, float[] b)
         {
-            int na = a == null ? 0 : a.Length, nb = b == null ? 0 : b.Length;
-            float[] c = new float[na + nb];
-            if (na > 0)
-                Array.Copy(a, 0, c, 0, na);
-            if (nb > 0)
-                Array.Copy(b, 0, c, na, nb);
+            float[] c = new float[a.Length + b.Length];
+            Array.Copy(a, 0, c, 0, a.Length);
+            Array.Copy(b, 0, c, a.Length, b.Length);
             return c;
         }
     }

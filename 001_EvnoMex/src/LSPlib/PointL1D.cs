@@ -7,14 +7,12 @@ namespace LSPlib
     /// </summary>
     public static class PointL1D
     {
-        /// <summary>A copy of the array and of each point in it; null gives null.</summary>
+        /// <summary>A copy of the array and of each point in it.</summary>
         public static PointL[] Copy(PointL[] p)
         {
-            if (p == null)
-                return null;
             PointL[] c = new PointL[p.Length];
             for (int i = 0; i < p.Length; i++)
-                c[i] = p[i] == null ? null : p[i].Copy();
+                c[i] = p[i].Copy();
             return c;
         }
 
