@@ -90,6 +90,23 @@ public class ProjectFileTests
     }
 
     [Fact]
+    public void Walk_StopsAtAFileThatReferencesItsParent()
+    {
+        string t = MakeTemp();
+        try
+        {
+            Put(t, "a.she", "r = |" + P(".", "b.txt") + "|");
+            Put(t, "b.txt", "back = |" + P(".", "a.she") + "|");
+            string a = Path.Combine(t, "a.she"), b = Path.Combine(t, "b.txt");
+            var root = new ProjectFile(a, "a.she", null);
+            root.ExtractAllChildFiles(new Log(Path.Combine(t, "walk.log")));
+            // a.she is listed under b.txt but not walked a second time.
+            Assert.Empty(root.References[b].References[a].References);
+        }
+        finally { Directory.Delete(t, true); }
+    }
+
+    [Fact]
     public void ConvertRelativeToFullFilePath_DotParentAndDrive()
     {
         var pf = new ProjectFile(Path.Combine(Path.GetTempPath(), "x.she"), "x.she", null);

@@ -164,6 +164,10 @@ namespace AlleTra
         }
         public void ExtractAllChildFiles(EvnoMex.Log _logfile)
         {
+            // A file that one of its parents already stands for is not walked again.
+            for (ProjectFile p = Parent; p != null; p = p.Parent)
+                if (p.fileName == fileName)
+                    return;
             ExtractChildFilePaths(fileName, _logfile);
             // Recursion depends on the flag set while scanning, so folders, missing files and data
             // files end the branch.
@@ -177,7 +181,7 @@ namespace AlleTra
         /// Builds an absolute path from a path relative to D: "." stays at D, each ".." climbs one
         /// parent, other segments are appended. E.g. D=C:\m\a and "..\b\x.txt" give C:\m\b\x.txt. A
         /// leading segment with ':' starts a drive path and, with no "." or "..", is returned as
-        /// is.
+        /// is; any other leading name starts at D, as "." does.
         /// </summary>
         public string convertRelativeToFullFilePath(DirectoryInfo D, string relPath)
         {
@@ -198,12 +202,16 @@ namespace AlleTra
                     if (i == 0 && collection[i].Contains(":"))
                         drive += collection[i];
                     else
+                    {
+                        if (i == 0 && collection[i].Length > 0)
+                            MoveBack = D;
                         drive += Path.DirectorySeparatorChar + collection[i];
+                    }
                 }
             }
-            // A relative path with no "." or ".." gets no base folder and comes back starting with
-            // a separator. The trimming keeps a root such as "C:\" from doubling the separator.
-            return (MoveBack == null ? "" : (MoveBack.FullName.Last().Equals((drive.First())) ? MoveBack.FullName.Substring(0, MoveBack.FullName.Length - 1) : MoveBack.FullName)) + drive;
+            // A path starting with a separator gets no base folder. The trimming keeps a root such
+            // as "C:\" from doubling the separator.
+            return (MoveBack == null ? "" : (MoveBack.FullName.Last().Equals((drive.FirstOrDefault())) ? MoveBack.FullName.Substring(0, MoveBack.FullName.Length - 1) : MoveBack.FullName)) + drive;
         }
         public void PrintAllReferences()
         {
