@@ -24,9 +24,10 @@ public class GeometryFileTests
     }
 
     /// <summary>read gets a reader past the first line, and that line.</summary>
-    static T RoundTrip<T>(string first, Func<StreamReader, string, T> read, Func<T, StreamWriter, bool> write)
+    static T RoundTrip<T>(string first, Func<StreamReader, string, T> read, Func<T, StreamWriter, bool> write,
+        Func<string, string> edit = null)
     {
-        string block = Block(first);
+        string block = edit == null ? Block(first) : edit(Block(first));
         T record = ReadText(block, read);
         string once = RecordReadTests.Written(w => write(record, w)).ReplaceLineEndings("\n");
         string twice = RecordReadTests.Written(w => write(ReadText(once, read), w)).ReplaceLineEndings("\n");
@@ -89,15 +90,24 @@ public class GeometryFileTests
         Assert.Equal(0.1f, x.MinorLossCoeff);
     }
 
+    static HECRAS4p10_Culvert ReadCulvert(StreamReader rd, string s1)
+    {
+        var x = new HECRAS4p10_Culvert(Upper, 0, -1);
+        Ok(x.Read(rd, Values(s1), Floats(s1), ref bytes));
+        return x;
+    }
+
+    static HECRAS4p10_Bridge ReadBridge(StreamReader rd, string s1)
+    {
+        var x = new HECRAS4p10_Bridge(Upper, 0, -1);
+        Ok(x.Read(rd, Values(s1), Floats(s1), ref bytes, Version));
+        return x;
+    }
+
     [Fact]
     public void CulvertWithBarrelsBanksAndUserCurves()
     {
-        var c = RoundTrip("Type RM Length L Ch R = 2 ,140", (rd, s1) =>
-        {
-            var x = new HECRAS4p10_Culvert(Upper, 0, -1);
-            Ok(x.Read(rd, Values(s1), Floats(s1), ref bytes));
-            return x;
-        }, (x, w) => x.Write(w));
+        var c = RoundTrip("Type RM Length L Ch R = 2 ,140", ReadCulvert, (x, w) => x.Write(w));
 
         Assert.Equal(("Road culvert", "Culvert 1", "140"), (c.Desc, c.NodeName, c.sStation));
         Assert.Equal(new[] { 0, 0, -1, 0, 0 }, c.BridgeCulvertOptions);
@@ -115,12 +125,7 @@ public class GeometryFileTests
     [Fact]
     public void BridgeWithPiersAbutmentsAndCoefficients()
     {
-        var b = RoundTrip("Type RM Length L Ch R = 3 ,120", (rd, s1) =>
-        {
-            var x = new HECRAS4p10_Bridge(Upper, 0, -1);
-            Ok(x.Read(rd, Values(s1), Floats(s1), ref bytes, Version));
-            return x;
-        }, (x, w) => x.Write(w, Version));
+        var b = RoundTrip("Type RM Length L Ch R = 3 ,120", ReadBridge, (x, w) => x.Write(w, Version));
 
         Assert.Equal(("Foot bridge", "Bridge 1"), (b.Desc, b.NodeName));
         Assert.Equal(new[] { -1, 0, -1, -1, 0 }, b.BridgeCulvertOptions);
@@ -133,6 +138,15 @@ public class GeometryFileTests
         Assert.Equal(new[] { 0f, 60 }, b.BrDnStaE);
         Assert.Equal((20, 1, 2), (b.BC_HTab_FreeFlow_Pts, b.BC_HTab_Sub_Flow_Curves, b.BC_HTab_Sub_Flow_Pts));
         Assert.Equal(101.0, b.BC_User_HTab_Sub_CurveA[0, 1, 0]);
+    }
+
+    [Fact]
+    public void BridgeAndCulvertWithHTabSubCurvesButNoUserSubCurve()
+    {
+        static string NoUserSubCurve(string block) => System.Text.RegularExpressions.Regex.Replace(
+            block, @"BC User HTab Sub Curve\(D\)=.*\n.*\n", "");
+        RoundTrip("Type RM Length L Ch R = 3 ,120", ReadBridge, (x, w) => x.Write(w, Version), NoUserSubCurve);
+        RoundTrip("Type RM Length L Ch R = 2 ,140", ReadCulvert, (x, w) => x.Write(w), NoUserSubCurve);
     }
 
     [Fact]
@@ -238,7 +252,7 @@ public class GeometryFileTests
 
         Assert.Equal(("Pump1", "HardCrnr", "Pond"), (p.Name, p.PS_Header[3], p.PS_To[4]));
         Assert.Equal(98.5f, p.TWmin);
-        Assert.Equal((1, "Relative to Datum"), (p.nGroup, p.PS_Group[0][3]));
+        Assert.Equal((1, "Relative to Datum", "2"), (p.nGroup, p.PS_Group[0][3], p.PS_Group[0][4]));
         Assert.Equal((1, "1.5"), (p.nGroupP[0], p.PS_GroupP[0][0][1]));
         Assert.Equal(new[] { 99f, 100 }, p.GroupH[0]);
         Assert.Equal(new[] { 0f, 2 }, p.GroupQ[0]);

@@ -356,7 +356,7 @@ public class ImportTests
 
         var back = new HECRAS4p10_Pump();
         WriteRead(w => pump.Write(w), r => { long b = 0; return back.Read(r, r.ReadLine(), ref b); });
-        Assert.Equal(pump.PS_Group[0], back.PS_Group[0]);
+        Assert.Equal(pump.PS_Group[0].Append(""), back.PS_Group[0]); // a group line holds five fields
         Assert.Equal(pump.PS_GroupP[0][1], back.PS_GroupP[0][1]);
         Assert.Equal(pump.GroupH[0][..3], back.GroupH[0]);
         Assert.Equal(pump.GroupQ[0][..3], back.GroupQ[0]);

@@ -32,8 +32,8 @@ public class StructureConversionTests
 
         """;
 
-    [Fact]
-    public void BridgeDeckChordsAndMike11ProfileFromTheSectionsBesideIt()
+    /// <summary>The bridge record text between the section of the test class and one 1 lower.</summary>
+    static HECRAS4p10_Bridge ReadBridge(string text, out HECRAS4p10_Xsection[] xs)
     {
         var up = XsectionConversionTests.ReadSection(XsectionConversionTests.Section);
         // The downstream section lies 1 lower: 103 105 99 97 99 104 106.
@@ -41,11 +41,19 @@ public class StructureConversionTests
             .Replace("0     104      10     106      20     100      30      98      40     100",
                      "0     103      10     105      20      99      30      97      40      99")
             .Replace("50     105      60     107", "50     104      60     106"));
-        var xs = new[] { up, dn };
-        using var reader = RecordReadTests.Reader(Bridge);
+        xs = new[] { up, dn };
+        using var reader = RecordReadTests.Reader(text);
         long bytes = 0;
         var br = new HECRAS4p10_Bridge(new[] { "Creek", "Upper" }, 0, 0) { kXsectionDn = 1 };
         Assert.Equal("", br.Read(reader, new[] { "3", "20" }, new[] { 3f, 20 }, ref bytes, 410));
+        return br;
+    }
+
+    [Fact]
+    public void BridgeDeckChordsAndMike11ProfileFromTheSectionsBesideIt()
+    {
+        var br = ReadBridge(Bridge, out var xs);
+        var up = xs[0];
 
         // Up: the high chord varies, so it is averaged over the section's stations 0..60 (linear: 108);
         // the low chord 104 lies above the ground only at 20, 30 and 40. Down is flat. The faces give the
@@ -78,6 +86,25 @@ public class StructureConversionTests
         Assert.Equal(new[] { 1, 2, 3 }, marks);
         Assert.Equal(2, br.GetM11BridgeMarkers(new float[] { 0, 5 }, new float[] { 1, 1 }, 2, out marks));
         Assert.Equal(new[] { 1, 3 }, marks);
+    }
+
+    [Fact]
+    public void AbutmentRightOfTheLowestPointHoldsItsLastLevelToTheProfileEnd()
+    {
+        // The abutment falls from 109 at 50 to 108 at 55, right of the lowest point (30 < 52.5).
+        var br = ReadBridge(Bridge.Replace("""
+                   0       8
+                 106     106
+            """, """
+                  50      55
+                 109     108
+            """), out var xs);
+
+        // Left of it the mean ground stays, up to a wall at 50; from 55 to the end (60) its last
+        // level, 108, stands.
+        Assert.Equal("", br.GetM11Profile(xs, false, 0.01f));
+        Assert.Equal(new float[] { 0, 10, 20, 30, 40, 50, 50, 55, 60 }, br.StaUp);
+        Assert.Equal(new[] { 103.5f, 105.5f, 99.5f, 97.5f, 99.5f, 104.5f, 109, 108, 108 }, br.ElevUp.Select(v => MathF.Round(v, 3)));
     }
 
     const string Culvert = """

@@ -911,9 +911,8 @@ namespace EvnoMex
                         writer.WriteLine(s);
                     }
                 }
-                // The number of sub curves written is the HTab count. BC_User_HTab_Sub_CurveD must
-                // have at least that many entries.
-                for (ii = 0; ii < BC_HTab_Sub_Flow_Curves; ii++)
+                // The number of sub curves written is the HTab count, when user sub curves were read.
+                for (ii = 0; BC_User_HTab_Sub_CurveD != null && ii < BC_HTab_Sub_Flow_Curves; ii++)
                 {
                     writer.WriteLine("BC User HTab Sub Curve(D)= " + BC_User_HTab_Sub_CurveD[ii].ToString("0") + " ");
                     for (cnt = 0; cnt < BC_User_HTab_Sub_CurveD[ii]; cnt += 2)
@@ -1182,8 +1181,8 @@ namespace EvnoMex
             if (kUpLast > -1)
             {
                 int flag = (int)AbutmentParam[kUpLast][1];
-                // Two spare slots allow for the points added before and after the abutment points.
-                int cnt = nStaElevUp + 2, ii;
+                // Three slots beyond the abutment points allow for the points added before and after them.
+                int cnt = flag + 3, ii;
                 float[] staNew = new float[cnt], elevNew = new float[cnt];
                 cnt = 0;
                 if (StaUp[0] < AbutmentUpStaE[kUpLast][0])
@@ -1214,7 +1213,7 @@ namespace EvnoMex
                 if (nStaElevDn > 0)
                 {
                     flag = (int)AbutmentParam[kUpLast][2];
-                    cnt = nStaElevDn + 2; staNew = new float[cnt]; elevNew = new float[cnt];
+                    cnt = flag + 3; staNew = new float[cnt]; elevNew = new float[cnt];
                     cnt = 0;
                     if (StaDn[0] < AbutmentDnStaE[kUpLast][0])
                     {   //add under the bridge profile
@@ -1244,7 +1243,7 @@ namespace EvnoMex
             if (kDnLast > -1)
             { //add at "down" cross-section to bridge profile
                 int flag = (int)AbutmentParam[kDnLast][1];
-                int cnt = nStaElevUp + 2, ii;
+                int cnt = flag + 3, ii;
                 float[] staNew = new float[cnt], elevNew = new float[cnt];
                 cnt = 0;
                 // On the left-bound side, the stretch from the profile start up to the abutment
@@ -1267,7 +1266,7 @@ namespace EvnoMex
                 if (AbutmentUpStaE[kDnLast][flag - 1] < StaUp[nStaElevUp - 1])
                 {
                     staNew[cnt] = StaUp[nStaElevUp - 1];
-                    elevNew[cnt] = AbutmentUpElev[kDnLast][0];
+                    elevNew[cnt] = AbutmentUpElev[kDnLast][flag - 1];
                     cnt++;
                 }
                 nStaElevUp = HECRAS4p10_Xsection.CombineProfiles(StaUp, ElevUp, nStaElevUp, staNew, elevNew, cnt, tol, 0,
@@ -1275,7 +1274,7 @@ namespace EvnoMex
                 if (nStaElevDn > 0)
                 {
                     flag = (int)AbutmentParam[kDnLast][2];
-                    cnt = nStaElevDn + 2; staNew = new float[cnt]; elevNew = new float[cnt];
+                    cnt = flag + 3; staNew = new float[cnt]; elevNew = new float[cnt];
                     cnt = 0;
                     if (StaDn[0] < AbutmentDnStaE[kDnLast][0])
                     {   //add under the bridge profile
@@ -1295,7 +1294,7 @@ namespace EvnoMex
                     if (AbutmentDnStaE[kDnLast][flag - 1] < StaDn[nStaElevDn - 1])
                     {
                         staNew[cnt] = StaDn[nStaElevDn - 1];
-                        elevNew[cnt] = AbutmentDnElev[kDnLast][0];
+                        elevNew[cnt] = AbutmentDnElev[kDnLast][flag - 1];
                         cnt++;
                     }
                     nStaElevDn = HECRAS4p10_Xsection.CombineProfiles(StaDn, ElevDn, nStaElevDn, staNew, elevNew, cnt, tol, 0,
@@ -1519,12 +1518,11 @@ namespace EvnoMex
             float totDist = upStreamDist + dnStreamDist, totDist2 = upStreamDist + dnStreamDist - flowL - 2 * dStaMin;
             if (totDist2 < 0)
             {
-                sMessage += "Not enough space to allocate the flow length, which was reduced to " + flowL.ToString() + ". ";
                 // When the reach is too short, the flow length shrinks to the whole distance minus
-                // both margins and never goes below zero. The message above still shows the length
-                // from before this reduction.
+                // both margins and never goes below zero. The message shows the reduced length.
                 flowL = totDist - 2 * dStaMin;
                 if (flowL < 0) flowL = 0;
+                sMessage += "Not enough space to allocate the flow length, which was reduced to " + flowL.ToString() + ". ";
                 totDist2 = totDist - flowL - 2 * dStaMin;
             }
             float oneLength = flowL / 2, fract = 0.5f;

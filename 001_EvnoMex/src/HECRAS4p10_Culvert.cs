@@ -359,7 +359,7 @@ namespace EvnoMex
                         bool[] bLabels2 = HECRAS4p10_File.ReadStringAfterEq(reader, sLabels2, out EndS, ref CurLine, ref bLabel, ref bytesCount);
                         if (bLabels2[0])
                         {
-                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, labelForErrors, bLabels2[0] + "=",
+                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, labelForErrors, sLabels2[0] + "=",
                                 ref EndS, bLabels2[0], ref CurLine, ref bLabel, 1, out sValues, out fValues, ref msgS, ref bytesCount))
                                 return msgS;
                             CulvertBottom_Depth[nCulverts] = fValues[0];
@@ -367,7 +367,7 @@ namespace EvnoMex
                         }
                         if (bLabels2[1])
                         {
-                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, labelForErrors, bLabels2[1] + "=",
+                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, labelForErrors, sLabels2[1] + "=",
                                 ref EndS, bLabels2[1], ref CurLine, ref bLabel, 1, out sValues, out fValues, ref msgS, ref bytesCount))
                                 return msgS;
                             CulvertBottom_Blocked[nCulverts] = fValues[0];
@@ -408,7 +408,7 @@ namespace EvnoMex
                         bool[] bLabels2 = HECRAS4p10_File.ReadStringAfterEq(reader, sLabels2, out EndS, ref CurLine, ref bLabel, ref bytesCount);
                         if (bLabels2[0])
                         {
-                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, labelForErrors, bLabels2[0] + "=",
+                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, labelForErrors, sLabels2[0] + "=",
                                 ref EndS, bLabels2[0], ref CurLine, ref bLabel, 1, out sValues, out fValues, ref msgS, ref bytesCount))
                                 return msgS;
                             MultBaCulvBottom_Depth[nMultBaCulv] = fValues[0];
@@ -416,7 +416,7 @@ namespace EvnoMex
                         }
                         if (bLabels2[1])
                         {
-                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, labelForErrors, bLabels2[1] + "=",
+                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, labelForErrors, sLabels2[1] + "=",
                                 ref EndS, bLabels2[1], ref CurLine, ref bLabel, 1, out sValues, out fValues, ref msgS, ref bytesCount))
                                 return msgS;
                             MultBaCulvBottom_Blocked[nMultBaCulv] = fValues[0];
@@ -869,7 +869,7 @@ namespace EvnoMex
                         writer.WriteLine(sVal);
                     }
                 }
-                for (k = 0; k < BC_HTab_Sub_Flow_Curves; k++)
+                for (k = 0; BC_User_HTab_Sub_CurveD != null && k < BC_HTab_Sub_Flow_Curves; k++)
                 {
                     writer.WriteLine("BC User HTab Sub Curve(D)= " + BC_User_HTab_Sub_CurveD[k].ToString("0") + " ");
                     for (i = 0; i < BC_User_HTab_Sub_CurveD[k]; i += 2)

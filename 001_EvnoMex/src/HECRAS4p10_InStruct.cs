@@ -249,7 +249,7 @@ namespace EvnoMex
                         bool[] bFields2 = HECRAS4p10_File.ReadStringAfterEq(reader, str2, out line, ref prevLine, ref bLinePrevious, ref bytesCount);
                         if (bFields2[0])
                         {
-                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, bFields2[0] + "=", ref line, bFields2[0], ref prevLine, ref bLinePrevious,
+                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str2[0] + "=", ref line, bFields2[0], ref prevLine, ref bLinePrevious,
                             1, out sValues, out fValues, ref msg, ref bytesCount))
                             {
                                 return msg;
@@ -259,7 +259,7 @@ namespace EvnoMex
                         }
                         if (bFields2[1])
                         {
-                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, bFields2[1] + "=", ref line, bFields2[1], ref prevLine, ref bLinePrevious,
+                            if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, label, str2[1] + "=", ref line, bFields2[1], ref prevLine, ref bLinePrevious,
                             1, out sValues, out fValues, ref msg, ref bytesCount))
                             {
                                 return msg;

@@ -511,9 +511,9 @@ namespace EvnoMex
                 writer.WriteLine("Lateral Weir Coef=" + this.LW_Coef.ToString("0.####"));
                 if (this.LW_Is_Ogee != -1) writer.WriteLine("Lateral Weir Is Ogee= " + this.LW_Is_Ogee.ToString("0") + " ");
                 if (this.LW_IsSharp != 0) writer.WriteLine("Lateral Weir Is Sharp=" + this.LW_IsSharp.ToString("0"));
-                // The boolean overflow line is written only for version 5.03. Versions 5.05 and up
-                // get the integer method plus the velocity line, and other versions get neither.
-                if (iProgramVersion == 503)
+                // The boolean overflow line is written for versions 5.03 and 5.04. Versions 5.05 and
+                // up get the integer method plus the velocity line, and older versions get neither.
+                if (iProgramVersion >= 503 && iProgramVersion < 505)
                     writer.WriteLine("LW OverFlow Method 2D=" + this.LW_OFMb.ToString());
                 else if (iProgramVersion >= 505)
                 {

@@ -163,7 +163,7 @@ namespace EvnoMex
           }
           else if (ok2[1])
           {
-            PS_Group[nGroup] = new string[4];
+            PS_Group[nGroup] = new string[5];
             PS_GroupP[nGroup] = new string[20][];
             ok = HECRAS4p10_File.ReadValuesAfterLabel(reader, s1, arrLbl[1] + "=", ref s1, ok2[1],
               ref s2, ref wasReadingError, PS_Group[nGroup].Length, out PS_Group[nGroup], ref txt, ref bytesCount);

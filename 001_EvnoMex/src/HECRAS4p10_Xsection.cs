@@ -543,21 +543,21 @@ namespace EvnoMex
                 loc = HECRAS4p10_File.ReadStringAfterEq(reader, labels, out lineLabel, ref line, ref okP, ref bytesCount);
                 if (loc[0])
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[1] + "=", ref lineLabel, loc[0],
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[0] + "=", ref lineLabel, loc[0],
                         ref line, ref okP, 3, out sValues, out HTab, ref MSG, ref bytesCount))
                         return MSG;
                     loc = HECRAS4p10_File.ReadStringAfterEq(reader, labels, out lineLabel, ref line, ref okP, ref bytesCount);
                 }
                 if (loc[1])
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[2] + "=", ref lineLabel, loc[1],
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[1] + "=", ref lineLabel, loc[1],
                         ref line, ref okP, 3, out sValues, out HTabDist, ref MSG, ref bytesCount))
                         return MSG;
                     loc = HECRAS4p10_File.ReadStringAfterEq(reader, labels, out lineLabel, ref line, ref okP, ref bytesCount);
                 }
                 if (loc[2])
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[3] + "=", ref lineLabel, loc[2],
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[2] + "=", ref lineLabel, loc[2],
                         ref line, ref okP, 1, out sValues, out fValues, ref MSG, ref bytesCount))
                         return MSG;
                     SkewAngle = fValues[0];
@@ -565,14 +565,14 @@ namespace EvnoMex
                 }
                 if (loc[3])
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[4] + "=", ref lineLabel, loc[3],
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[3] + "=", ref lineLabel, loc[3],
                         ref line, ref okP, 3, out sValues, out PilotChannel, ref MSG, ref bytesCount))
                         return MSG;
                     loc = HECRAS4p10_File.ReadStringAfterEq(reader, labels, out lineLabel, ref line, ref okP, ref bytesCount);
                 }
                 if (loc[4])
                 {
-                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[5] + "=", ref lineLabel, loc[4],
+                    if (!HECRAS4p10_File.ReadValuesAfterLabel(reader, Descr, labels[4] + "=", ref lineLabel, loc[4],
                         ref line, ref okP, 1, out sValues, out fValues, ref MSG, ref bytesCount))
                         return MSG;
                     MinorLossCoeff = fValues[0];
