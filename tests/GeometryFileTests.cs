@@ -267,4 +267,26 @@ public class GeometryFileTests
 
         Assert.Equal(new[] { "N1", "30", "100", "", "" }, n.Header);
     }
+
+    [Fact]
+    public void RecordsAreWrittenWithADecimalPointOnADecimalCommaMachine()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            foreach (Action roundTrip in new Action[] { RiverReachWithBothStorageAreaLines, CrossSectionWithEveryOptionalLine,
+                CulvertWithBarrelsBanksAndUserCurves, BridgeWithPiersAbutmentsAndCoefficients, InlineStructureWithGateCulvertAndFlapGates,
+                LateralStructureWithCenterlineStationsCulvertAndGate, JunctionOfTwoReaches, StorageAreaWithVolumeCurveAnd2DPoints,
+                ConnectionWithWeirCulvertAndGate, PumpStationWithGroupAndRules, StreamNodeKeepsItsFields })
+                roundTrip();
+
+            // Imported pump levels are file text too.
+            var pump = new HECRAS4p10_Pump();
+            pump.ImportFromMIKE11(new MIKE11_Pump { controlParameters = new double[] { 1.5, 2.5, 1, 2 },
+                PumpData_okDischarge = true, PumpData_Discharge = 1 }, 1);
+            Assert.Equal(new[] { "Pump #1", "2.5", "1.5" }, pump.PS_GroupP[0][0]);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
 }

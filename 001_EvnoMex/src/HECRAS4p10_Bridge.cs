@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 
 using EvnoMex;
 
@@ -725,7 +726,7 @@ namespace EvnoMex
                     // values get a space so they line up with negative values, which carry their
                     // own sign.
                     if (nLines > 1 && BridgeCulvertOptions[nLines] >= 0) s += " ";
-                    s += BridgeCulvertOptions[nLines].ToString("0");
+                    s += BridgeCulvertOptions[nLines].ToString("0", CultureInfo.InvariantCulture);
                     if (nLines + 1 < BridgeCulvertOptions.Length) s += ",";
                 }
                 s += " ";
@@ -825,7 +826,7 @@ namespace EvnoMex
                         for (ii = cnt; ii - cnt <= 4 && ii < nBrUp; ii++)
                         {
                             s += Math0D.ToStringPad(BrUpStaE[ii], 4, 0, 8, true);
-                            s += BrUpElev[ii].ToString("0.####").PadLeft(8);
+                            s += BrUpElev[ii].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                         }
                         writer.WriteLine(s);
                     }
@@ -839,7 +840,7 @@ namespace EvnoMex
                         for (ii = cnt; ii - cnt <= 4 && ii < nBrUpMann; ii++)
                         {
                             s += Math0D.ToStringPad(BrUpStaM[ii], 4, 0, 8, true);
-                            s += BrUpMann[ii].ToString("0.####").PadLeft(8);
+                            s += BrUpMann[ii].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                         }
                         writer.WriteLine(s);
                     }
@@ -847,7 +848,7 @@ namespace EvnoMex
                 // The banks line is written only when the matching station or roughness block was
                 // written.
                 if (nBrUp > 0 || nBrUpMann > 0)
-                    writer.WriteLine("BR U Banks=" + BrUpStaB[0].ToString("0.####") + "," + BrUpStaB[1].ToString("0.####"));
+                    writer.WriteLine("BR U Banks=" + BrUpStaB[0].ToString("0.####", CultureInfo.InvariantCulture) + "," + BrUpStaB[1].ToString("0.####", CultureInfo.InvariantCulture));
 
                 if (nBrDn > 0)
                 {
@@ -858,7 +859,7 @@ namespace EvnoMex
                         for (ii = cnt; ii - cnt <= 4 && ii < nBrDn; ii++)
                         {
                             s += Math0D.ToStringPad(BrDnStaE[ii], 4, 0, 8, true);
-                            s += BrDnElev[ii].ToString("0.####").PadLeft(8);
+                            s += BrDnElev[ii].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                         }
                         writer.WriteLine(s);
                     }
@@ -872,34 +873,34 @@ namespace EvnoMex
                         for (ii = cnt; ii - cnt <= 4 && ii < nBrDnMann; ii++)
                         {
                             s += Math0D.ToStringPad(BrDnStaM[ii], 4, 0, 8, true);
-                            s += BrDnMann[ii].ToString("0.####").PadLeft(8);
+                            s += BrDnMann[ii].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                         }
                         writer.WriteLine(s);
                     }
                 }
                 if (nBrDn > 0 || nBrDnMann > 0)
-                    writer.WriteLine("BR D Banks=" + BrDnStaB[0].ToString("0.####") + "," + BrDnStaB[1].ToString("0.####"));
+                    writer.WriteLine("BR D Banks=" + BrDnStaB[0].ToString("0.####", CultureInfo.InvariantCulture) + "," + BrDnStaB[1].ToString("0.####", CultureInfo.InvariantCulture));
 
                 //Now write BC Design, HTab, User HTab parameters
                 writer.WriteLine("BC Design=" + HECRAS4p10_File.ToStringCom(BC_Design));
                 if (BC_HTab_FreeFlow_Pts != 0)
-                    writer.WriteLine("BC HTab FreeFlow Pts= " + BC_HTab_FreeFlow_Pts.ToString("0") + " ");
+                    writer.WriteLine("BC HTab FreeFlow Pts= " + BC_HTab_FreeFlow_Pts.ToString("0", CultureInfo.InvariantCulture) + " ");
                 if (BC_HTab_Sub_Flow_Curves != 0)
-                    writer.WriteLine("BC HTab Sub Flow Curves= " + BC_HTab_Sub_Flow_Curves.ToString("0") + " ");
+                    writer.WriteLine("BC HTab Sub Flow Curves= " + BC_HTab_Sub_Flow_Curves.ToString("0", CultureInfo.InvariantCulture) + " ");
                 if (BC_HTab_Sub_Flow_Pts != 0)
-                    writer.WriteLine("BC HTab Sub Flow Pts= " + BC_HTab_Sub_Flow_Pts.ToString("0") + " ");
+                    writer.WriteLine("BC HTab Sub Flow Pts= " + BC_HTab_Sub_Flow_Pts.ToString("0", CultureInfo.InvariantCulture) + " ");
                 if (BC_HTab_HWMax != 0)
-                    writer.WriteLine("BC HTab HWMax=" + BC_HTab_HWMax.ToString("0.########"));
+                    writer.WriteLine("BC HTab HWMax=" + BC_HTab_HWMax.ToString("0.########", CultureInfo.InvariantCulture));
                 if (BC_HTab_TWMax != 0)
-                    writer.WriteLine("BC HTab TWMax=" + BC_HTab_TWMax.ToString("0.########"));
+                    writer.WriteLine("BC HTab TWMax=" + BC_HTab_TWMax.ToString("0.########", CultureInfo.InvariantCulture));
                 if (BC_HTab_MaxFlow != 0)
-                    writer.WriteLine("BC HTab MaxFlow=" + BC_HTab_MaxFlow.ToString("0.########"));
-                writer.WriteLine("BC Use User HTab Curves=" + BC_Use_User_HTab_Curves.ToString("0.########"));
+                    writer.WriteLine("BC HTab MaxFlow=" + BC_HTab_MaxFlow.ToString("0.########", CultureInfo.InvariantCulture));
+                writer.WriteLine("BC Use User HTab Curves=" + BC_Use_User_HTab_Curves.ToString("0.########", CultureInfo.InvariantCulture));
                 // The count is 0 or more after Read and the constructor, so this line is almost
                 // always written. The array must not be null when the count is positive.
                 if (BC_HTab_FreeFlow_Pts >= 0)
                 {
-                    writer.WriteLine("BC User HTab FreeFlow(D)= " + BC_User_HTab_FreeFlowD.ToString("0") + " ");
+                    writer.WriteLine("BC User HTab FreeFlow(D)= " + BC_User_HTab_FreeFlowD.ToString("0", CultureInfo.InvariantCulture) + " ");
                     for (cnt = 0; cnt < BC_User_HTab_FreeFlowD; cnt += 2)
                     {
                         s = "";
@@ -914,7 +915,7 @@ namespace EvnoMex
                 // The number of sub curves written is the HTab count, when user sub curves were read.
                 for (ii = 0; BC_User_HTab_Sub_CurveD != null && ii < BC_HTab_Sub_Flow_Curves; ii++)
                 {
-                    writer.WriteLine("BC User HTab Sub Curve(D)= " + BC_User_HTab_Sub_CurveD[ii].ToString("0") + " ");
+                    writer.WriteLine("BC User HTab Sub Curve(D)= " + BC_User_HTab_Sub_CurveD[ii].ToString("0", CultureInfo.InvariantCulture) + " ");
                     for (cnt = 0; cnt < BC_User_HTab_Sub_CurveD[ii]; cnt += 2)
                     {
                         s = "";

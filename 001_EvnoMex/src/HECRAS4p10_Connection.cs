@@ -702,13 +702,13 @@ namespace EvnoMex
             try
             {
                 // Mirrors the three-field first line that Read parses.
-                writer.WriteLine("Connection=" + Name.PadRight(16) + "," + XY[0].ToString("0.0#########") + "," + XY[1].ToString("0.0#########"));
+                writer.WriteLine("Connection=" + Name.PadRight(16) + "," + XY[0].ToString("0.0#########", CultureInfo.InvariantCulture) + "," + XY[1].ToString("0.0#########", CultureInfo.InvariantCulture));
                 writer.WriteLine("Connection Desc=" + Desc);
                 // Versions below 500 get the count padded with spaces on both sides.
                 if (iProgramVersion < 500)
-                    writer.WriteLine("Connection Line= " + nLine.ToString("0") + " ");
+                    writer.WriteLine("Connection Line= " + nLine.ToString("0", CultureInfo.InvariantCulture) + " ");
                 else
-                    writer.WriteLine("Connection Line=" + nLine.ToString("0"));
+                    writer.WriteLine("Connection Line=" + nLine.ToString("0", CultureInfo.InvariantCulture));
                 int count = 0;
                 while (count < nLine)
                 {
@@ -726,7 +726,7 @@ namespace EvnoMex
                 writer.WriteLine("Connection Last Edited Time=" + LastEdited);
                 // Same version gate as in Read, keeping the label set symmetric.
                 if (iProgramVersion >= 505)
-                    writer.WriteLine("Conn Near Repeats=" + NearR.ToString("0"));
+                    writer.WriteLine("Conn Near Repeats=" + NearR.ToString("0", CultureInfo.InvariantCulture));
                 // Writes either the three reach labels or the single SA label, as chosen by
                 // okRRUp.
                 if (okRRUp)
@@ -745,7 +745,7 @@ namespace EvnoMex
                 }
                 else
                     writer.WriteLine("Connection Dn SA=" + SADn.PadRight(16));                    
-                writer.WriteLine("Conn Routing Type= " + RoutingType.ToString("0") + " ");
+                writer.WriteLine("Conn Routing Type= " + RoutingType.ToString("0", CultureInfo.InvariantCulture) + " ");
                 string s1 = UseRC_Family ? "True" : "False";
                 writer.WriteLine("Conn Use RC Family=" + s1);
                 if (iProgramVersion >= 500)
@@ -755,20 +755,20 @@ namespace EvnoMex
                 }
 
                 writer.WriteLine("Conn Weir WD=" + HECRAS4p10_File.ValueToString(CW_WD));
-                writer.WriteLine("Conn Weir Coef=" + CW_Coef.ToString("0.####"));
+                writer.WriteLine("Conn Weir Coef=" + CW_Coef.ToString("0.####", CultureInfo.InvariantCulture));
                 // -1 means the value was never read, so the label is left out.
                 if (CW_Is_Ogee != -1)
-                    writer.WriteLine("Conn Weir Is Ogee= " + CW_Is_Ogee.ToString("0") + " ");
+                    writer.WriteLine("Conn Weir Is Ogee= " + CW_Is_Ogee.ToString("0", CultureInfo.InvariantCulture) + " ");
                 // Zero is treated as "not present", both here and for the HTab values below.
                 if (CW_Design_EG != 0)
-                    writer.WriteLine("Conn Weir Design EG=" + CW_Design_EG.ToString("0.####"));
+                    writer.WriteLine("Conn Weir Design EG=" + CW_Design_EG.ToString("0.####", CultureInfo.InvariantCulture));
                 if (CW_Design_HT != 0)
-                    writer.WriteLine("Conn Weir Design HT=" + CW_Design_HT.ToString("0.####"));
-                writer.WriteLine("Conn Simple Spill Pos Coef=" + SimpleSpillPosCoef.ToString("0.####"));
-                writer.WriteLine("Conn Simple Spill Neg Coef=" + SimpleSpillNegCoef.ToString("0.####"));
+                    writer.WriteLine("Conn Weir Design HT=" + CW_Design_HT.ToString("0.####", CultureInfo.InvariantCulture));
+                writer.WriteLine("Conn Simple Spill Pos Coef=" + SimpleSpillPosCoef.ToString("0.####", CultureInfo.InvariantCulture));
+                writer.WriteLine("Conn Simple Spill Neg Coef=" + SimpleSpillNegCoef.ToString("0.####", CultureInfo.InvariantCulture));
                 if (!float.IsNaN(ConnSimpleSpillElev))  // HECRAS 5.06 only
-                    writer.WriteLine("Conn Simple Spill Elev=" + ConnSimpleSpillElev.ToString("0.####"));
-                writer.WriteLine("Conn Weir SE= " + CW_nStaElev.ToString("0") + " ");
+                    writer.WriteLine("Conn Simple Spill Elev=" + ConnSimpleSpillElev.ToString("0.####", CultureInfo.InvariantCulture));
+                writer.WriteLine("Conn Weir SE= " + CW_nStaElev.ToString("0", CultureInfo.InvariantCulture) + " ");
                 count = 0;
                 while (count < CW_nStaElev)
                 {
@@ -790,9 +790,9 @@ namespace EvnoMex
                     string s2;
                     // A non-empty name is padded to 8 characters. An empty one adds no padding.
                     if (CW_HW_RS_StaN.Length > 0) s2 = CW_HW_RS_StaN.PadRight(8); else s2 = CW_HW_RS_StaN;
-                    writer.WriteLine("Conn Weir HW RS Station=" + s2 + "," + CW_HW_RS_Sta[1].ToString("0.#####"));
+                    writer.WriteLine("Conn Weir HW RS Station=" + s2 + "," + CW_HW_RS_Sta[1].ToString("0.#####", CultureInfo.InvariantCulture));
                     if (CW_TW_RS_StaN.Length > 0) s2 = CW_TW_RS_StaN.PadRight(8); else s2 = CW_TW_RS_StaN;
-                    writer.WriteLine("Conn Weir TW RS Station=" + s2 + "," + CW_TW_RS_Sta[1].ToString("0.#####"));
+                    writer.WriteLine("Conn Weir TW RS Station=" + s2 + "," + CW_TW_RS_Sta[1].ToString("0.#####", CultureInfo.InvariantCulture));
                 }
                 for (int i = 0; i < nCW_Culvs; i++)
                 {
@@ -806,13 +806,13 @@ namespace EvnoMex
                         float[] ff = Math1D.Copy(CW_CulvSta[i], j, len);
                         HECRAS4p10_File.WriteValuesFx(writer, 8, ff.Length, ff);
                     }
-                    writer.WriteLine("Conn Culv Bottom n=" + CW_CulvBottom_n[i].ToString("0.########"));
+                    writer.WriteLine("Conn Culv Bottom n=" + CW_CulvBottom_n[i].ToString("0.########", CultureInfo.InvariantCulture));
                     // The depth labels are only written when non-zero, matching the optional
                     // reading in Read.
                     if (CW_CulvBottomDepth[i] != 0)
-                        writer.WriteLine("Conn Culv Bottom Depth=" + CW_CulvBottomDepth[i].ToString("0.########"));
+                        writer.WriteLine("Conn Culv Bottom Depth=" + CW_CulvBottomDepth[i].ToString("0.########", CultureInfo.InvariantCulture));
                     if (CW_CulvDepthBlocked[i] != 0)
-                        writer.WriteLine("Conn Culv Depth Blocked=" + CW_CulvDepthBlocked[i].ToString("0.########"));
+                        writer.WriteLine("Conn Culv Depth Blocked=" + CW_CulvDepthBlocked[i].ToString("0.########", CultureInfo.InvariantCulture));
                 }
                 for (int i = 0; i < nGates; i++)
                 {
@@ -834,11 +834,11 @@ namespace EvnoMex
                     }
                 }
                 if (C_HTab_HWMax != 0)
-                    writer.WriteLine("Conn HTab HWMax=" + C_HTab_HWMax.ToString("0.########"));
+                    writer.WriteLine("Conn HTab HWMax=" + C_HTab_HWMax.ToString("0.########", CultureInfo.InvariantCulture));
                 if (C_HTab_TWMax != 0)
-                    writer.WriteLine("Conn HTab TWMax=" + C_HTab_TWMax.ToString("0.########"));
+                    writer.WriteLine("Conn HTab TWMax=" + C_HTab_TWMax.ToString("0.########", CultureInfo.InvariantCulture));
                 if (C_HTab_MaxFlow != 0)
-                    writer.WriteLine("Conn HTab MaxFlow=" + C_HTab_MaxFlow.ToString("0.########"));
+                    writer.WriteLine("Conn HTab MaxFlow=" + C_HTab_MaxFlow.ToString("0.########", CultureInfo.InvariantCulture));
                 // A blank line ends the connection record.
                 writer.WriteLine();
                 writer.Flush();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 
@@ -702,7 +703,7 @@ namespace EvnoMex
                     // Options after the second get a leading space when not negative, which keeps
                     // the columns aligned.
                     if (j > 1 && BridgeCulvertOptions[j] >= 0) sVal += " ";
-                    sVal += BridgeCulvertOptions[j].ToString("0");
+                    sVal += BridgeCulvertOptions[j].ToString("0", CultureInfo.InvariantCulture);
                     if (j + 1 < BridgeCulvertOptions.Length) sVal += ",";
                 }
                 sVal += " ";
@@ -771,11 +772,11 @@ namespace EvnoMex
                 for (j = 0; j < nCulverts; j++)
                 {
                     writer.WriteLine("Culvert=" + HECRAS4p10_File.ToStringCom(CulvertParam[j]));
-                    writer.WriteLine("Culvert Bottom n=" + CulvertBottom_n[j].ToString("0.########"));
+                    writer.WriteLine("Culvert Bottom n=" + CulvertBottom_n[j].ToString("0.########", CultureInfo.InvariantCulture));
                     // NaN and zero both fail this test, so an unset depth or blocked value is
                     // never written.
-                    if (CulvertBottom_Depth[j] > 0) writer.WriteLine("Culvert Bottom Depth=" + CulvertBottom_Depth[j].ToString("0.########"));
-                    if (CulvertBottom_Blocked[j] > 0) writer.WriteLine("Culvert Depth Blocked=" + CulvertBottom_Blocked[j].ToString("0.########"));
+                    if (CulvertBottom_Depth[j] > 0) writer.WriteLine("Culvert Bottom Depth=" + CulvertBottom_Depth[j].ToString("0.########", CultureInfo.InvariantCulture));
+                    if (CulvertBottom_Blocked[j] > 0) writer.WriteLine("Culvert Depth Blocked=" + CulvertBottom_Blocked[j].ToString("0.########", CultureInfo.InvariantCulture));
                 }
 
                 for (j = 0; j < nMultBaCulv; j++)
@@ -787,9 +788,9 @@ namespace EvnoMex
                         fValues = Math1D.Copy(MultBaCulvSta[j], i, ii);
                         HECRAS4p10_File.WriteValuesFx(writer, 8, fValues.Length, fValues);
                     }
-                    writer.WriteLine("Culvert Bottom n=" + MultBaCulvBottom_n[j].ToString("0.########"));
-                    if (MultBaCulvBottom_Depth[j] > 0) writer.WriteLine("Culvert Bottom Depth=" + MultBaCulvBottom_Depth[j].ToString("0.########"));
-                    if (MultBaCulvBottom_Blocked[j] > 0) writer.WriteLine("Culvert Depth Blocked=" + MultBaCulvBottom_Blocked[j].ToString("0.########"));
+                    writer.WriteLine("Culvert Bottom n=" + MultBaCulvBottom_n[j].ToString("0.########", CultureInfo.InvariantCulture));
+                    if (MultBaCulvBottom_Depth[j] > 0) writer.WriteLine("Culvert Bottom Depth=" + MultBaCulvBottom_Depth[j].ToString("0.########", CultureInfo.InvariantCulture));
+                    if (MultBaCulvBottom_Blocked[j] > 0) writer.WriteLine("Culvert Depth Blocked=" + MultBaCulvBottom_Blocked[j].ToString("0.########", CultureInfo.InvariantCulture));
                 }
 
 
@@ -802,7 +803,7 @@ namespace EvnoMex
                     {
                         sVal = "";
                         for (j = i; j - i <= 4 && j < nBrUp; j++)
-                            sVal += Math0D.ToStringPad(BrUpStaE[j], 4, 0, 8, true) + BrUpElev[j].ToString("0.####").PadLeft(8);
+                            sVal += Math0D.ToStringPad(BrUpStaE[j], 4, 0, 8, true) + BrUpElev[j].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                         writer.WriteLine(sVal);
                     }
                 }
@@ -813,12 +814,12 @@ namespace EvnoMex
                     {
                         sVal = "";
                         for (j = i; j - i <= 4 && j < nBrUpMann; j++)
-                            sVal += Math0D.ToStringPad(BrUpStaM[j], 4, 0, 8, true) + BrUpMann[j].ToString("0.####").PadLeft(8);
+                            sVal += Math0D.ToStringPad(BrUpStaM[j], 4, 0, 8, true) + BrUpMann[j].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                         writer.WriteLine(sVal);
                     }
                 }
                 if (nBrUp > 0 || nBrUpMann > 0)
-                    writer.WriteLine("BR U Banks=" + BrUpStaB[0].ToString("0.####") + "," + BrUpStaB[1].ToString("0.####"));
+                    writer.WriteLine("BR U Banks=" + BrUpStaB[0].ToString("0.####", CultureInfo.InvariantCulture) + "," + BrUpStaB[1].ToString("0.####", CultureInfo.InvariantCulture));
 
                 if (nBrDn > 0)
                 {
@@ -827,7 +828,7 @@ namespace EvnoMex
                     {
                         sVal = "";
                         for (j = i; j - i <= 4 && j < nBrDn; j++)
-                            sVal += Math0D.ToStringPad(BrDnStaE[j], 4, 0, 8, true) + BrDnElev[j].ToString("0.####").PadLeft(8);
+                            sVal += Math0D.ToStringPad(BrDnStaE[j], 4, 0, 8, true) + BrDnElev[j].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                         writer.WriteLine(sVal);
                     }
                 }
@@ -839,25 +840,25 @@ namespace EvnoMex
                     {
                         sVal = "";
                         for (j = i; j - i <= 4 && j < nBrDnMann; j++)
-                            sVal += Math0D.ToStringPad(BrDnStaM[j], 4, 0, 8, true) + BrDnMann[j].ToString("0.####").PadLeft(8);
+                            sVal += Math0D.ToStringPad(BrDnStaM[j], 4, 0, 8, true) + BrDnMann[j].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                         writer.WriteLine(sVal);
                     }
                 }
                 if (nBrDn > 0 || nBrDnMann > 0)
-                    writer.WriteLine("BR D Banks=" + BrDnStaB[0].ToString("0.####") + "," + BrDnStaB[1].ToString("0.####"));
+                    writer.WriteLine("BR D Banks=" + BrDnStaB[0].ToString("0.####", CultureInfo.InvariantCulture) + "," + BrDnStaB[1].ToString("0.####", CultureInfo.InvariantCulture));
 
                 writer.WriteLine("BC Design=" + HECRAS4p10_File.ToStringCom(BC_Design));
 
-                if (BC_HTab_FreeFlow_Pts > 0) writer.WriteLine("BC HTab FreeFlow Pts=" + BC_HTab_FreeFlow_Pts.ToString("0"));
-                if (BC_HTab_Sub_Flow_Curves > 0) writer.WriteLine("BC HTab Sub Flow Curves=" + BC_HTab_Sub_Flow_Curves.ToString("0"));
-                if (BC_HTab_Sub_Flow_Pts > 0) writer.WriteLine("BC HTab Sub Flow Pts=" + BC_HTab_Sub_Flow_Pts.ToString("0"));
-                if (BC_HTab_HWMax != 0) writer.WriteLine("BC HTab HWMax=" + BC_HTab_HWMax.ToString("0.########"));
-                if (BC_HTab_TWMax != 0) writer.WriteLine("BC HTab TWMax=" + BC_HTab_TWMax.ToString("0.########"));
-                if (BC_HTab_MaxFlow != 0) writer.WriteLine("BC HTab MaxFlow=" + BC_HTab_MaxFlow.ToString("0.########"));
-                writer.WriteLine("BC Use User HTab Curves=" + BC_Use_User_HTab_Curves.ToString("0.########"));
+                if (BC_HTab_FreeFlow_Pts > 0) writer.WriteLine("BC HTab FreeFlow Pts=" + BC_HTab_FreeFlow_Pts.ToString("0", CultureInfo.InvariantCulture));
+                if (BC_HTab_Sub_Flow_Curves > 0) writer.WriteLine("BC HTab Sub Flow Curves=" + BC_HTab_Sub_Flow_Curves.ToString("0", CultureInfo.InvariantCulture));
+                if (BC_HTab_Sub_Flow_Pts > 0) writer.WriteLine("BC HTab Sub Flow Pts=" + BC_HTab_Sub_Flow_Pts.ToString("0", CultureInfo.InvariantCulture));
+                if (BC_HTab_HWMax != 0) writer.WriteLine("BC HTab HWMax=" + BC_HTab_HWMax.ToString("0.########", CultureInfo.InvariantCulture));
+                if (BC_HTab_TWMax != 0) writer.WriteLine("BC HTab TWMax=" + BC_HTab_TWMax.ToString("0.########", CultureInfo.InvariantCulture));
+                if (BC_HTab_MaxFlow != 0) writer.WriteLine("BC HTab MaxFlow=" + BC_HTab_MaxFlow.ToString("0.########", CultureInfo.InvariantCulture));
+                writer.WriteLine("BC Use User HTab Curves=" + BC_Use_User_HTab_Curves.ToString("0.########", CultureInfo.InvariantCulture));
                 if (BC_HTab_FreeFlow_Pts >= 0)
                 {
-                    writer.WriteLine("BC User HTab FreeFlow(D)= " + BC_User_HTab_FreeFlowD.ToString("0") + " ");
+                    writer.WriteLine("BC User HTab FreeFlow(D)= " + BC_User_HTab_FreeFlowD.ToString("0", CultureInfo.InvariantCulture) + " ");
                     for (i = 0; i < BC_User_HTab_FreeFlowD; i += 2)
                     {
                         sVal = "";
@@ -871,7 +872,7 @@ namespace EvnoMex
                 }
                 for (k = 0; BC_User_HTab_Sub_CurveD != null && k < BC_HTab_Sub_Flow_Curves; k++)
                 {
-                    writer.WriteLine("BC User HTab Sub Curve(D)= " + BC_User_HTab_Sub_CurveD[k].ToString("0") + " ");
+                    writer.WriteLine("BC User HTab Sub Curve(D)= " + BC_User_HTab_Sub_CurveD[k].ToString("0", CultureInfo.InvariantCulture) + " ");
                     for (i = 0; i < BC_User_HTab_Sub_CurveD[k]; i += 2)
                     {
                         sVal = "";
@@ -1018,22 +1019,22 @@ namespace EvnoMex
                 ++nCulverts;
 
                 CulvertParam[ic] = new string[16];
-                CulvertParam[ic][0] = shapeType.ToString();
-                CulvertParam[ic][1] = rectH.ToString();
-                CulvertParam[ic][2] = rectW.ToString();
-                CulvertParam[ic][3] = len.ToString();
-                CulvertParam[ic][4] = nManning.ToString();
-                CulvertParam[ic][5] = inLossCoeff.ToString();
-                CulvertParam[ic][6] = outLossCoeff.ToString();
-                CulvertParam[ic][7] = chartNo.ToString();
-                CulvertParam[ic][8] = scaleNo.ToString();
-                CulvertParam[ic][9] = upStreamInverLevel.ToString();
-                CulvertParam[ic][10] = centerLineUp.ToString();
-                CulvertParam[ic][11] = dnStreamInverLevel.ToString();
-                CulvertParam[ic][12] = centerLineDn.ToString();
+                CulvertParam[ic][0] = shapeType.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][1] = rectH.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][2] = rectW.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][3] = len.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][4] = nManning.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][5] = inLossCoeff.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][6] = outLossCoeff.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][7] = chartNo.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][8] = scaleNo.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][9] = upStreamInverLevel.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][10] = centerLineUp.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][11] = dnStreamInverLevel.ToString(CultureInfo.InvariantCulture);
+                CulvertParam[ic][12] = centerLineDn.ToString(CultureInfo.InvariantCulture);
                 // The name numbers culverts across both lists, counting the one just added.
                 CulvertParam[ic][13] = "Culvert #" + (nCulverts + nMultBaCulv).ToString();
-                CulvertParam[ic][15] = upStreamDist.ToString();
+                CulvertParam[ic][15] = upStreamDist.ToString(CultureInfo.InvariantCulture);
                 CulvertBottom_n[ic] = nManning;
             }
             else
@@ -1041,20 +1042,20 @@ namespace EvnoMex
                 ic = nMultBaCulv;
                 ++nMultBaCulv;
                 MultBaCulvParam[ic] = new string[15];
-                MultBaCulvParam[ic][0] = shapeType.ToString();
-                MultBaCulvParam[ic][1] = rectH.ToString();
-                MultBaCulvParam[ic][2] = rectW.ToString();
-                MultBaCulvParam[ic][3] = len.ToString();
-                MultBaCulvParam[ic][4] = nManning.ToString();
-                MultBaCulvParam[ic][5] = inLossCoeff.ToString();
-                MultBaCulvParam[ic][6] = outLossCoeff.ToString();
-                MultBaCulvParam[ic][7] = chartNo.ToString();
-                MultBaCulvParam[ic][8] = scaleNo.ToString();
-                MultBaCulvParam[ic][9] = upStreamInverLevel.ToString();
-                MultBaCulvParam[ic][10] = dnStreamInverLevel.ToString();
-                MultBaCulvParam[ic][11] = C.number.ToString();
+                MultBaCulvParam[ic][0] = shapeType.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][1] = rectH.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][2] = rectW.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][3] = len.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][4] = nManning.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][5] = inLossCoeff.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][6] = outLossCoeff.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][7] = chartNo.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][8] = scaleNo.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][9] = upStreamInverLevel.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][10] = dnStreamInverLevel.ToString(CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][11] = C.number.ToString(CultureInfo.InvariantCulture);
                 MultBaCulvParam[ic][12] = "Culvert #" + (nCulverts + nMultBaCulv).ToString();
-                MultBaCulvParam[ic][14] = upStreamDist.ToString();
+                MultBaCulvParam[ic][14] = upStreamDist.ToString(CultureInfo.InvariantCulture);
                 MultBaCulvSta[ic] = new float[2 * C.number];
 
                 int iic = 0;
@@ -1118,13 +1119,13 @@ namespace EvnoMex
                 float maxLen = len;
                 for (ic = 0; ic < nCulverts; ic++)
                 {
-                    len = float.Parse(CulvertParam[ic][3]);
+                    len = float.Parse(CulvertParam[ic][3], CultureInfo.InvariantCulture);
                     if (len < minLen) minLen = len;
                     if (len > maxLen) maxLen = len;
                 }
                 for (ic = 0; ic < nMultBaCulv; ic++)
                 {
-                    len = float.Parse(MultBaCulvParam[ic][3]);
+                    len = float.Parse(MultBaCulvParam[ic][3], CultureInfo.InvariantCulture);
                     if (len < minLen) minLen = len;
                     if (len > maxLen) maxLen = len;
                 }
@@ -1151,9 +1152,9 @@ namespace EvnoMex
             float rectW, pU, pD;
             for (ic = 0; ic < nCulverts; ic++)
             {
-                rectW = float.Parse(CulvertParam[ic][2]);
-                pU = float.Parse(CulvertParam[ic][10]);
-                pD = float.Parse(CulvertParam[ic][12]);
+                rectW = float.Parse(CulvertParam[ic][2], CultureInfo.InvariantCulture);
+                pU = float.Parse(CulvertParam[ic][10], CultureInfo.InvariantCulture);
+                pD = float.Parse(CulvertParam[ic][12], CultureInfo.InvariantCulture);
                 meanPu += pU; meanPd += pD;
                 nPu++;
                 totalWidth += rectW;
@@ -1162,7 +1163,7 @@ namespace EvnoMex
             int nic;
             for (ic = 0; ic < nMultBaCulv; ic++)
             {
-                rectW = float.Parse(MultBaCulvParam[ic][2]);
+                rectW = float.Parse(MultBaCulvParam[ic][2], CultureInfo.InvariantCulture);
                 nic = int.Parse(MultBaCulvParam[ic][11]);
                 int j = 0;
                 for (int k = 0; k < nic; k++)
@@ -1189,21 +1190,21 @@ namespace EvnoMex
             if (nNumDn == 2) DnSta = new float[] { nextValDn, nextValDn + totalWidth };
             for (ic = 0; ic < nCulverts; ic++)
             {
-                rectW = float.Parse(CulvertParam[ic][2]);
+                rectW = float.Parse(CulvertParam[ic][2], CultureInfo.InvariantCulture);
 
                 // Each centre is the running left edge plus half a span. The next left edge is the
                 // right edge of this barrel plus the gap.
                 pU = (float)Math.Round(nextValUp + rectW / 2f, 3);
-                CulvertParam[ic][10] = pU.ToString();
+                CulvertParam[ic][10] = pU.ToString(CultureInfo.InvariantCulture);
                 nextValUp = pU + rectW / 2f + gap;
 
                 pD = (float)Math.Round(nextValDn + rectW / 2f, 3);
-                CulvertParam[ic][12] = pD.ToString();
+                CulvertParam[ic][12] = pD.ToString(CultureInfo.InvariantCulture);
                 nextValDn = pD + rectW / 2f + gap;
             }
             for (ic = 0; ic < nMultBaCulv; ic++)
             {
-                rectW = float.Parse(MultBaCulvParam[ic][2]);
+                rectW = float.Parse(MultBaCulvParam[ic][2], CultureInfo.InvariantCulture);
                 nic = int.Parse(MultBaCulvParam[ic][11]);
                 int j = 0;
                 for (int k = 0; k < nic; k++)
@@ -1238,13 +1239,13 @@ namespace EvnoMex
             BridgeCulvertParam[0] += d;
             for (int ic = 0; ic < nCulverts; ic++)
             {
-                float currentVal = float.Parse(CulvertParam[ic][15]);
-                CulvertParam[ic][15] = (currentVal + d).ToString();
+                float currentVal = float.Parse(CulvertParam[ic][15], CultureInfo.InvariantCulture);
+                CulvertParam[ic][15] = (currentVal + d).ToString(CultureInfo.InvariantCulture);
             }
             for (int ic = 0; ic < nMultBaCulv; ic++)
             {
-                float currentVal = float.Parse(MultBaCulvParam[ic][14]);
-                MultBaCulvParam[ic][14] = (currentVal + d).ToString();
+                float currentVal = float.Parse(MultBaCulvParam[ic][14], CultureInfo.InvariantCulture);
+                MultBaCulvParam[ic][14] = (currentVal + d).ToString(CultureInfo.InvariantCulture);
             }
 
         }//addUpstreamDistance

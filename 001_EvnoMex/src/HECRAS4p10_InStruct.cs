@@ -1,4 +1,5 @@
 using System.IO;
+using System.Globalization;
 
 namespace EvnoMex
 {
@@ -320,8 +321,8 @@ namespace EvnoMex
                 // and name are written only when present.
                 writer.WriteLine("Node Last Edited Time=" + this.LastEdited);
 
-                writer.WriteLine("IW Pilot Flow=" + this.IwPilotFlow.ToString("0.####"));
-                writer.WriteLine("#Inline Weir SE= " + this.nStaElev.ToString("0") + " ");
+                writer.WriteLine("IW Pilot Flow=" + this.IwPilotFlow.ToString("0.####", CultureInfo.InvariantCulture));
+                writer.WriteLine("#Inline Weir SE= " + this.nStaElev.ToString("0", CultureInfo.InvariantCulture) + " ");
                 for (int i = 0; i < this.nStaElev; i += 5)
                 {
                     string line = "";
@@ -329,9 +330,9 @@ namespace EvnoMex
                     {
                         // Zero goes through plain formatting, other values through
                         // Math0D.ToStringPad; each value fills an 8-character field.
-                        if (this.StaE[k] == 0) line += this.StaE[k].ToString("0.######").PadLeft(8);
+                        if (this.StaE[k] == 0) line += this.StaE[k].ToString("0.######", CultureInfo.InvariantCulture).PadLeft(8);
                         else line += Math0D.ToStringPad(this.StaE[k], 6, 0, 8, true);
-                        if (this.Elev[k] == 0) line += this.Elev[k].ToString("0.######").PadLeft(8);
+                        if (this.Elev[k] == 0) line += this.Elev[k].ToString("0.######", CultureInfo.InvariantCulture).PadLeft(8);
                         else line += Math0D.ToStringPad(this.Elev[k], 6, 0, 8, true);
                     }
                     writer.WriteLine(line);
@@ -348,7 +349,7 @@ namespace EvnoMex
                         string line = "";
                         for (int i = i0; (i - i0) <= 9 && i < this.GateOpeningsSta[ig].Length; i++)
                         {
-                            if (this.GateOpeningsSta[ig][i] == 0) line += this.GateOpeningsSta[ig][i].ToString("0.######").PadLeft(8);
+                            if (this.GateOpeningsSta[ig][i] == 0) line += this.GateOpeningsSta[ig][i].ToString("0.######", CultureInfo.InvariantCulture).PadLeft(8);
                             else line += Math0D.ToStringPad(this.GateOpeningsSta[ig][i], 6, 0, 8, true);
                         }
                         writer.WriteLine(line);
@@ -365,18 +366,18 @@ namespace EvnoMex
                         float[] f1 = Math1D.Copy(this.IWCulvSta[ic], i, iend);
                         HECRAS4p10_File.WriteValuesFx(writer, 8, f1.Length, f1);
                     }
-                    writer.WriteLine("IW Culv Bottom n=" + this.IWCulvBottom_n[ic].ToString("0.########"));
+                    writer.WriteLine("IW Culv Bottom n=" + this.IWCulvBottom_n[ic].ToString("0.########", CultureInfo.InvariantCulture));
                     // Bottom depth and blocked depth are written only when positive, so NaN, the
                     // value the constructor gives them, leaves those lines out.
                     if (this.IWCulvBottom_Depth[ic] > 0.0f)
-                        writer.WriteLine("IW Culv Bottom Depth=" + this.IWCulvBottom_Depth[ic].ToString("0.########"));
+                        writer.WriteLine("IW Culv Bottom Depth=" + this.IWCulvBottom_Depth[ic].ToString("0.########", CultureInfo.InvariantCulture));
                     if (this.IWCulvBottom_Blocked[ic] > 0.0f)
-                        writer.WriteLine("IW Culv Depth Blocked=" + this.IWCulvBottom_Blocked[ic].ToString("0.########"));
+                        writer.WriteLine("IW Culv Depth Blocked=" + this.IWCulvBottom_Blocked[ic].ToString("0.########", CultureInfo.InvariantCulture));
                 }
 
                 if (iProgramVersion >= 420)
                 {
-                    writer.WriteLine("Inline Weir Flap Gates= " + this.nFlapGates.ToString("0") + " ");
+                    writer.WriteLine("Inline Weir Flap Gates= " + this.nFlapGates.ToString("0", CultureInfo.InvariantCulture) + " ");
                 }
                 writer.WriteLine();
                 writer.Flush();
@@ -579,21 +580,21 @@ namespace EvnoMex
 
                 this.GateParam[ig] = new string[16];
                 this.GateParam[ig][0] = name;
-                this.GateParam[ig][1] = width.ToString();
-                this.GateParam[ig][2] = height.ToString();
-                this.GateParam[ig][3] = invElev.ToString();
-                this.GateParam[ig][4] = gCoef.ToString();
-                this.GateParam[ig][5] = expT.ToString();
-                this.GateParam[ig][6] = expO.ToString();
-                this.GateParam[ig][7] = expH.ToString();
-                this.GateParam[ig][8] = gType.ToString();
-                this.GateParam[ig][9] = wCoef.ToString();
-                this.GateParam[ig][10] = isOgee.ToString();
-                this.GateParam[ig][11] = spillHt.ToString();
-                this.GateParam[ig][12] = desHd.ToString();
-                this.GateParam[ig][13] = noOpen.ToString(); ;
-                this.GateParam[ig][14] = th.ToString();
-                this.GateParam[ig][15] = soCoef.ToString();
+                this.GateParam[ig][1] = width.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][2] = height.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][3] = invElev.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][4] = gCoef.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][5] = expT.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][6] = expO.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][7] = expH.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][8] = gType.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][9] = wCoef.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][10] = isOgee.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][11] = spillHt.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][12] = desHd.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][13] = noOpen.ToString(CultureInfo.InvariantCulture); ;
+                this.GateParam[ig][14] = th.ToString(CultureInfo.InvariantCulture);
+                this.GateParam[ig][15] = soCoef.ToString(CultureInfo.InvariantCulture);
 
                 this.GateOpeningsSta[ig] = new float[noOpen];
                 // The first opening is placed so the row is centred on centerLine; e.g. 3 openings
@@ -625,7 +626,7 @@ namespace EvnoMex
             float gateL = 0;
             for (int ig = 0; ig < this.nGates; ig++)
             {
-                float gw = float.Parse(this.GateParam[ig][1]);
+                float gw = float.Parse(this.GateParam[ig][1], CultureInfo.InvariantCulture);
                 int noOp = int.Parse(this.GateParam[ig][13]);
                 for (int ifj = 0; ifj < noOp; ifj++)
                 {
@@ -642,7 +643,7 @@ namespace EvnoMex
             float offset = 0.01f;
             for (int ig = 0; ig < this.nGates; ig++)
             {
-                float gw = float.Parse(this.GateParam[ig][1]);
+                float gw = float.Parse(this.GateParam[ig][1], CultureInfo.InvariantCulture);
                 int noOp = int.Parse(this.GateParam[ig][13]);
                 for (int ifj = 0; ifj < noOp; ifj++)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 
 namespace EvnoMex {
 
@@ -172,8 +173,8 @@ namespace EvnoMex {
 				writer.WriteLine("Junct Name=" + this.Name.PadRight(16));
 				writer.WriteLine("Junct Desc=" + this.Desc);
 				writer.WriteLine("Junct X Y & Text X Y=" +
-					this.XY[0].ToString("0.###########") + "," + this.XY[1].ToString("0.###########") + "," +
-					this.XYtext[0].ToString("0.###########") + "," + this.XYtext[1].ToString("0.###########"));
+					this.XY[0].ToString("0.###########", CultureInfo.InvariantCulture) + "," + this.XY[1].ToString("0.###########", CultureInfo.InvariantCulture) + "," +
+					this.XYtext[0].ToString("0.###########", CultureInfo.InvariantCulture) + "," + this.XYtext[1].ToString("0.###########", CultureInfo.InvariantCulture));
 				for (int j = 0; j < this.nUpRiverReaches; j++)
 					writer.WriteLine("Up River,Reach=" + this.UpRiverReaches[j][0].PadRight(16) + "," + this.UpRiverReaches[j][1].PadRight(16));
 				for (int j = 0; j < this.nDnRiverReaches; j++)

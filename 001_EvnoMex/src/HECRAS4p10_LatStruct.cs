@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 
 namespace EvnoMex
 {
@@ -503,30 +504,30 @@ namespace EvnoMex
                 }
                 if (this.NodeName.Length > 0) writer.WriteLine("Node Name=" + this.NodeName);
                 writer.WriteLine("Node Last Edited Time=" + this.LastEdited);
-                writer.WriteLine("Lateral Weir Pos= " + this.LW_Pos.ToString("0") + " ");
+                writer.WriteLine("Lateral Weir Pos= " + this.LW_Pos.ToString("0", CultureInfo.InvariantCulture) + " ");
                 writer.WriteLine("Lateral Weir End=" + this.LW_End[0].PadRight(16) + "," + this.LW_End[1].PadRight(16) + "," + this.LW_End[2].PadRight(8) + "," + this.LW_End[3].PadRight(16));
-                writer.WriteLine("Lateral Weir Distance=" + this.LW_Distance.ToString("0.####"));
-                writer.WriteLine("Lateral Weir TW Multiple XS=" + this.LW_TWMultipleXS.ToString("0.####"));
-                writer.WriteLine("Lateral Weir WD=" + this.LW_WD.ToString("0.####"));
-                writer.WriteLine("Lateral Weir Coef=" + this.LW_Coef.ToString("0.####"));
-                if (this.LW_Is_Ogee != -1) writer.WriteLine("Lateral Weir Is Ogee= " + this.LW_Is_Ogee.ToString("0") + " ");
-                if (this.LW_IsSharp != 0) writer.WriteLine("Lateral Weir Is Sharp=" + this.LW_IsSharp.ToString("0"));
+                writer.WriteLine("Lateral Weir Distance=" + this.LW_Distance.ToString("0.####", CultureInfo.InvariantCulture));
+                writer.WriteLine("Lateral Weir TW Multiple XS=" + this.LW_TWMultipleXS.ToString("0.####", CultureInfo.InvariantCulture));
+                writer.WriteLine("Lateral Weir WD=" + this.LW_WD.ToString("0.####", CultureInfo.InvariantCulture));
+                writer.WriteLine("Lateral Weir Coef=" + this.LW_Coef.ToString("0.####", CultureInfo.InvariantCulture));
+                if (this.LW_Is_Ogee != -1) writer.WriteLine("Lateral Weir Is Ogee= " + this.LW_Is_Ogee.ToString("0", CultureInfo.InvariantCulture) + " ");
+                if (this.LW_IsSharp != 0) writer.WriteLine("Lateral Weir Is Sharp=" + this.LW_IsSharp.ToString("0", CultureInfo.InvariantCulture));
                 // The boolean overflow line is written for versions 5.03 and 5.04. Versions 5.05 and
                 // up get the integer method plus the velocity line, and older versions get neither.
                 if (iProgramVersion >= 503 && iProgramVersion < 505)
                     writer.WriteLine("LW OverFlow Method 2D=" + this.LW_OFMb.ToString());
                 else if (iProgramVersion >= 505)
                 {
-                    writer.WriteLine("LW OverFlow Method 2D=" + this.LW_OFM.ToString("0"));
-                    writer.WriteLine("LW OverFlow Use Velocity Into 2D=" + this.LW_OFV.ToString("0"));
+                    writer.WriteLine("LW OverFlow Method 2D=" + this.LW_OFM.ToString("0", CultureInfo.InvariantCulture));
+                    writer.WriteLine("LW OverFlow Use Velocity Into 2D=" + this.LW_OFV.ToString("0", CultureInfo.InvariantCulture));
                 }
-                writer.WriteLine("Lateral Weir WSCriteria=" + this.LW_WSCriteria.ToString("0") + " ");
-                writer.WriteLine("Lateral Weir Flap Gates= " + this.LW_FlapGates.ToString("0") + " ");
+                writer.WriteLine("Lateral Weir WSCriteria=" + this.LW_WSCriteria.ToString("0", CultureInfo.InvariantCulture) + " ");
+                writer.WriteLine("Lateral Weir Flap Gates= " + this.LW_FlapGates.ToString("0", CultureInfo.InvariantCulture) + " ");
                 writer.WriteLine("Lateral Weir Hagers EQN= " + HECRAS4p10_File.ToStringCom(this.LW_HagersEQN));
                 writer.WriteLine("Lateral Weir SS=" + HECRAS4p10_File.ToStringCom(this.LW_SS));
-                writer.WriteLine("Lateral Weir Type= " + this.LW_Type.ToString("0") + " ");
+                writer.WriteLine("Lateral Weir Type= " + this.LW_Type.ToString("0", CultureInfo.InvariantCulture) + " ");
                 writer.WriteLine("Lateral Weir Connection Pos and Dist= " + HECRAS4p10_File.ToStringCom(this.LW_Conn));
-                writer.WriteLine("Lateral Weir SE= " + this.LW_nStaElev.ToString("0") + " ");
+                writer.WriteLine("Lateral Weir SE= " + this.LW_nStaElev.ToString("0", CultureInfo.InvariantCulture) + " ");
                 for (int i = 0; i < this.LW_nStaElev; i += 5)
                 {
                     string line = "";
@@ -541,7 +542,7 @@ namespace EvnoMex
                 if (iProgramVersion >= 500 || this.LW_CL > 0)
                 {
                     // LW Centerline
-                    writer.WriteLine("Lateral Weir Centerline= " + this.LW_CL.ToString("0") + " ");
+                    writer.WriteLine("Lateral Weir Centerline= " + this.LW_CL.ToString("0", CultureInfo.InvariantCulture) + " ");
                     for (int i = 0; i < this.LW_CL; i += 2)
                     {
                         string line = "";
@@ -559,10 +560,10 @@ namespace EvnoMex
                 {
                     // LW HW Elev
                     string name = this.LW_HW_RS_StaN.Length > 0 ? this.LW_HW_RS_StaN.PadRight(8) : this.LW_HW_RS_StaN;
-                    writer.WriteLine("Lateral Weir HW RS Station=" + name + "," + this.LW_HW_RS_Sta[1].ToString("0.#####"));
+                    writer.WriteLine("Lateral Weir HW RS Station=" + name + "," + this.LW_HW_RS_Sta[1].ToString("0.#####", CultureInfo.InvariantCulture));
                     // LW TW Elev
                     string name1 = this.LW_TW_RS_StaN.Length > 0 ? this.LW_TW_RS_StaN.PadRight(8) : this.LW_TW_RS_StaN;
-                    writer.WriteLine("Lateral Weir TW RS Station=" + name1 + "," + this.LW_TW_RS_Sta[1].ToString("0.#####"));
+                    writer.WriteLine("Lateral Weir TW RS Station=" + name1 + "," + this.LW_TW_RS_Sta[1].ToString("0.#####", CultureInfo.InvariantCulture));
                 }
 
                 for (int k = 0; k < this.nLW_Culvs; k++)
@@ -577,12 +578,12 @@ namespace EvnoMex
                         float[] values = Math1D.Copy(this.LW_CulvSta[k], i, iEnd);
                         HECRAS4p10_File.WriteValuesFx(writer, 8, values.Length, values);
                     }
-                    writer.WriteLine("LW Culv Bottom n=" + this.LW_CulvBottom_n[k].ToString("0.########"));
+                    writer.WriteLine("LW Culv Bottom n=" + this.LW_CulvBottom_n[k].ToString("0.########", CultureInfo.InvariantCulture));
                     // A zero bottom depth or blocked depth is treated as "not given" and left out.
                     if (this.LW_CulvBottomDepth[k] != 0)
-                        writer.WriteLine("LW Culv Bottom Depth=" + this.LW_CulvBottomDepth[k].ToString("0.########"));
+                        writer.WriteLine("LW Culv Bottom Depth=" + this.LW_CulvBottomDepth[k].ToString("0.########", CultureInfo.InvariantCulture));
                     if (this.LW_CulvDepthBlocked[k] != 0)
-                        writer.WriteLine("LW Culv Depth Blocked=" + this.LW_CulvDepthBlocked[k].ToString("0.########"));
+                        writer.WriteLine("LW Culv Depth Blocked=" + this.LW_CulvDepthBlocked[k].ToString("0.########", CultureInfo.InvariantCulture));
                 }
 
                 for (int k = 0; k < this.nGates; k++)

@@ -255,7 +255,7 @@ namespace EvnoMex
 
         // NaN means no TW Min line was read, so none is written.
         if (!float.IsNaN(TWmin))
-          writer.WriteLine("Pump Station TW Min=" + TWmin.ToString("0.###"));
+          writer.WriteLine("Pump Station TW Min=" + TWmin.ToString("0.###", CultureInfo.InvariantCulture));
 
         int ig, i;
         for (ig = 0; ig < nGroup; ig++)
@@ -271,7 +271,7 @@ namespace EvnoMex
 
           // Count line, then rows of up to five H/Q pairs, each value left-padded to 8, matching
           // the layout Read expects.
-          writer.WriteLine("Pump Station Group HQ= " + nGroupHQ[ig].ToString("0") + " ");
+          writer.WriteLine("Pump Station Group HQ= " + nGroupHQ[ig].ToString("0", CultureInfo.InvariantCulture) + " ");
           for (i = 0; i < nGroupHQ[ig]; i += 5)
           {
             string st = "";
@@ -484,8 +484,8 @@ namespace EvnoMex
         PS_Group[gr] = new string[4];
         PS_Group[gr][0] = "Group #" + nGroup.ToString();
         PS_Group[gr][1] = (false).ToString();
-        PS_Group[gr][2] = time1.ToString("0.###");
-        PS_Group[gr][3] = time2.ToString("0.###");
+        PS_Group[gr][2] = time1.ToString("0.###", CultureInfo.InvariantCulture);
+        PS_Group[gr][3] = time2.ToString("0.###", CultureInfo.InvariantCulture);
 
 
         PS_GroupP[gr] = new string[20][];
@@ -537,8 +537,8 @@ namespace EvnoMex
       PS_GroupP[gr][q1] = new string[3];
       PS_GroupP[gr][q1][0] = "Pump #1";
       // Written as On level, then Off level.
-      PS_GroupP[gr][q1][1] = H_On.ToString("0.###");
-      PS_GroupP[gr][q1][2] = H_Off.ToString("0.###");
+      PS_GroupP[gr][q1][1] = H_On.ToString("0.###", CultureInfo.InvariantCulture);
+      PS_GroupP[gr][q1][2] = H_Off.ToString("0.###", CultureInfo.InvariantCulture);
 
       return st.Trim();
     }

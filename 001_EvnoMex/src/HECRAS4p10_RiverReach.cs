@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 
 namespace EvnoMex
 {
@@ -160,7 +161,7 @@ namespace EvnoMex
       {
         // Both names are padded to 16 characters.
         writer.WriteLine("River Reach=" + Names[0].PadRight(16) + "," + Names[1].PadRight(16));
-        writer.WriteLine("Reach XY= " + nVertices.ToString("0") + " ");
+        writer.WriteLine("Reach XY= " + nVertices.ToString("0", CultureInfo.InvariantCulture) + " ");
         string str;
 
         for (int i = 0; i < nVertices; i += 2)
@@ -174,13 +175,13 @@ namespace EvnoMex
         }
 
         writer.WriteLine("Rch Text X Y=" +
-          ReachTextXY[0].ToString("0.#######") + "," + ReachTextXY[1].ToString("0.#######"));
+          ReachTextXY[0].ToString("0.#######", CultureInfo.InvariantCulture) + "," + ReachTextXY[1].ToString("0.#######", CultureInfo.InvariantCulture));
 
         // A leading space keeps non-negative values aligned as " 0".
         str = "Reverse River Text=";
         if (ReverseRiverText >= 0)
           str += " ";
-        str += ReverseRiverText.ToString("0") + " ";
+        str += ReverseRiverText.ToString("0", CultureInfo.InvariantCulture) + " ";
         writer.WriteLine(str);
         //Reach Upstream Storage Area=AB/JA               ,                               ,
         //Reach Downstream Storage Area=D19/D20             

@@ -234,21 +234,21 @@ namespace EvnoMex
             bool r0 = true; string s = "";
             try
             {
-                writer.WriteLine("Storage Area=" + Name.PadRight(16) + "," + XY[0].ToString("0.0#########") + "," + XY[1].ToString("0.0#########"));
-                writer.WriteLine("Storage Area Surface Line= " + nLine.ToString("0") + " ");
+                writer.WriteLine("Storage Area=" + Name.PadRight(16) + "," + XY[0].ToString("0.0#########", CultureInfo.InvariantCulture) + "," + XY[1].ToString("0.0#########", CultureInfo.InvariantCulture));
+                writer.WriteLine("Storage Area Surface Line= " + nLine.ToString("0", CultureInfo.InvariantCulture) + " ");
                 for (int i = 0; i < nLine; i++)
                 {
-                    writer.WriteLine(XLine[i].ToString("0.0#############").PadLeft(16) + YLine[i].ToString("0.0#############").PadLeft(16)
+                    writer.WriteLine(XLine[i].ToString("0.0#############", CultureInfo.InvariantCulture).PadLeft(16) + YLine[i].ToString("0.0#############", CultureInfo.InvariantCulture).PadLeft(16)
                         + s.PadRight(16));
                 }
-                writer.WriteLine("Storage Area Type= " + Type.ToString("0") + " ");
+                writer.WriteLine("Storage Area Type= " + Type.ToString("0", CultureInfo.InvariantCulture) + " ");
                 writer.WriteLine("Storage Area Area=" + HECRAS4p10_File.ValueToString(Area));
                 writer.WriteLine("Storage Area Min Elev=" + HECRAS4p10_File.ValueToString(MinElev));
                 // The curve block is written even for Type 0 when points exist, so a curve that
                 // was read in is not lost.
                 if (Type == 1 || nElevVol > 0)
                 {
-                    writer.WriteLine("Storage Area Vol Elev= " + nElevVol.ToString("0") + " ");
+                    writer.WriteLine("Storage Area Vol Elev= " + nElevVol.ToString("0", CultureInfo.InvariantCulture) + " ");
                     int j;
                     for (int i = 0; i < nElevVol; i += 5)
                     {
@@ -259,9 +259,9 @@ namespace EvnoMex
                 }
                 if (iProgramVersion >= 500)
                 {
-                    writer.WriteLine("Storage Area Is2D=" + Is2D.ToString("0"));
+                    writer.WriteLine("Storage Area Is2D=" + Is2D.ToString("0", CultureInfo.InvariantCulture));
                     writer.WriteLine("Storage Area Point Generation Data=" + HECRAS4p10_File.ToStringCom(PointGenData));
-                    writer.WriteLine("Storage Area 2D Points= " + n2DPoints.ToString("0") + " ");
+                    writer.WriteLine("Storage Area 2D Points= " + n2DPoints.ToString("0", CultureInfo.InvariantCulture) + " ");
                     for (int i = 0; i < n2DPoints; i += 2)
                     {
                         s = "";
@@ -269,13 +269,13 @@ namespace EvnoMex
                         writer.WriteLine(s);
                     }
                     writer.WriteLine("Storage Area 2D PointsPerimeterTime=" + s2DPointsLastEdited);
-                    writer.WriteLine("Storage Area Mannings=" + Mann.ToString("0.####"));
-                    writer.WriteLine("2D Cell Volume Filter Tolerance=" + CellVolumeFilterTol.ToString("0.####"));
-                    if (iProgramVersion >= 505) writer.WriteLine("2D Cell Minimum Area Fraction=" + CellMinAreaFraction.ToString("0.####"));
-                    writer.WriteLine("2D Face Profile Filter Tolerance=" + FaceProfileFilterTol.ToString("0.####"));
-                    writer.WriteLine("2D Face Area Elevation Profile Filter Tolerance=" + FaceAreaElevationProfileFilterTol.ToString("0.####"));
-                    writer.WriteLine("2D Face Area Elevation Conveyance Ratio=" + FaceAreaElevationConveyanceRatio.ToString("0.####"));
-                    if (iProgramVersion >= 505) writer.WriteLine("2D Face Area Laminar Depth=" + FaceAreaLaminarDepth.ToString("0.####"));
+                    writer.WriteLine("Storage Area Mannings=" + Mann.ToString("0.####", CultureInfo.InvariantCulture));
+                    writer.WriteLine("2D Cell Volume Filter Tolerance=" + CellVolumeFilterTol.ToString("0.####", CultureInfo.InvariantCulture));
+                    if (iProgramVersion >= 505) writer.WriteLine("2D Cell Minimum Area Fraction=" + CellMinAreaFraction.ToString("0.####", CultureInfo.InvariantCulture));
+                    writer.WriteLine("2D Face Profile Filter Tolerance=" + FaceProfileFilterTol.ToString("0.####", CultureInfo.InvariantCulture));
+                    writer.WriteLine("2D Face Area Elevation Profile Filter Tolerance=" + FaceAreaElevationProfileFilterTol.ToString("0.####", CultureInfo.InvariantCulture));
+                    writer.WriteLine("2D Face Area Elevation Conveyance Ratio=" + FaceAreaElevationConveyanceRatio.ToString("0.####", CultureInfo.InvariantCulture));
+                    if (iProgramVersion >= 505) writer.WriteLine("2D Face Area Laminar Depth=" + FaceAreaLaminarDepth.ToString("0.####", CultureInfo.InvariantCulture));
                 }
                 writer.WriteLine();
                 writer.Flush();

@@ -604,9 +604,9 @@ namespace EvnoMex
             {
                 //---
                 writer.WriteLine("Type RM Length L Ch R = 1 ," + sStation.PadRight(8) + "," +
-                    DnLengths[0].ToString("0.###").Replace("NaN", "") + "," +
-                    DnLengths[1].ToString("0.###").Replace("NaN", "") + "," +
-                    DnLengths[2].ToString("0.###").Replace("NaN", ""));
+                    DnLengths[0].ToString("0.###", CultureInfo.InvariantCulture).Replace("NaN", "") + "," +
+                    DnLengths[1].ToString("0.###", CultureInfo.InvariantCulture).Replace("NaN", "") + "," +
+                    DnLengths[2].ToString("0.###", CultureInfo.InvariantCulture).Replace("NaN", ""));
                 //---
                 if (NodePhoto.Length > 0)
                 {
@@ -627,7 +627,7 @@ namespace EvnoMex
                 //---
                 if (nXS_GIS_CutLine > 0)
                 {
-                    writer.WriteLine("XS GIS Cut Line=" + nXS_GIS_CutLine.ToString("0"));
+                    writer.WriteLine("XS GIS Cut Line=" + nXS_GIS_CutLine.ToString("0", CultureInfo.InvariantCulture));
                     // Two cut-line points per line in 16-character fields, matching what Read
                     // expects.
                     for (int j0 = 0; j0 < nXS_GIS_CutLine; j0 += 2)
@@ -644,23 +644,23 @@ namespace EvnoMex
                 //---
                 writer.WriteLine("Node Last Edited Time=" + LastEdited);
                 //---
-                writer.WriteLine("#Sta/Elev= " + nStaElev.ToString("0") + " ");
+                writer.WriteLine("#Sta/Elev= " + nStaElev.ToString("0", CultureInfo.InvariantCulture) + " ");
                 // Five station/elevation pairs per line, matching the block size Read uses.
                 for (int j0 = 0; j0 < nStaElev; j0 += 5)
                 {
                     s = "";
                     for (j = j0; (j - j0 <= 4) && (j < nStaElev); j++)
                         s += Math0D.ToStringPad(StaE[j], 4, 0, 8) + 
-                            Elev[j].ToString("0.####").PadLeft(8);
+                            Elev[j].ToString("0.####", CultureInfo.InvariantCulture).PadLeft(8);
                     writer.WriteLine(s);
                 }
                 //---
-                s = "#Mann= " + nStaMann.ToString("0") + " ,";
+                s = "#Mann= " + nStaMann.ToString("0", CultureInfo.InvariantCulture) + " ,";
                 // A space is added before non-negative values so they line up with the sign column
                 // of negative ones.
                 if (nStaMannP[0] >= 0)
                     s += " ";
-                s += nStaMannP[0].ToString("0") + " , " + nStaMannP[1].ToString("0") + " ";
+                s += nStaMannP[0].ToString("0", CultureInfo.InvariantCulture) + " , " + nStaMannP[1].ToString("0", CultureInfo.InvariantCulture) + " ";
                 writer.WriteLine(s);
                 //---
                 for (int j0 = 0; j0 < nStaMann; j0 += 3)
@@ -681,10 +681,10 @@ namespace EvnoMex
                 //---
                 if (nIneff > 0)
                 {
-                    s = "#XS Ineff= " + nIneff.ToString("0") + " ,";
+                    s = "#XS Ineff= " + nIneff.ToString("0", CultureInfo.InvariantCulture) + " ,";
                     if (nIneffP >= 0)
                         s += " ";
-                    s += nIneffP.ToString("0") + " ";
+                    s += nIneffP.ToString("0", CultureInfo.InvariantCulture) + " ";
                     writer.WriteLine(s);
                     //---
                     for (int j0 = 0; j0 < nIneff; j0 += 3)
@@ -712,10 +712,10 @@ namespace EvnoMex
                 //---
                 if (nBlockObs > 0)
                 {
-                    s = "#Block Obstruct= " + nBlockObs.ToString("0") + " ,";
+                    s = "#Block Obstruct= " + nBlockObs.ToString("0", CultureInfo.InvariantCulture) + " ,";
                     if (nBlockObsP >= 0)
                         s += " ";
-                    s += nBlockObsP.ToString("0") + " ";
+                    s += nBlockObsP.ToString("0", CultureInfo.InvariantCulture) + " ";
                     writer.WriteLine(s);
                     for (int j0 = 0; j0 < nBlockObs; j0 += 3)
                     {
@@ -731,7 +731,7 @@ namespace EvnoMex
                 //---
                 if (nXSLidP > 0)
                 {
-                    s = "#XS Lid= " + nXSLidP.ToString("0");
+                    s = "#XS Lid= " + nXSLidP.ToString("0", CultureInfo.InvariantCulture);
                     writer.WriteLine(s);
                     for (int j0 = 0; j0 < nXSLidP; j0 += 3)
                     {
@@ -745,13 +745,13 @@ namespace EvnoMex
                     }
                 }
                 //---
-                writer.WriteLine("Bank Sta=" + StaBank[0].ToString("0.####") + "," + StaBank[1].ToString("0.####"));
+                writer.WriteLine("Bank Sta=" + StaBank[0].ToString("0.####", CultureInfo.InvariantCulture) + "," + StaBank[1].ToString("0.####", CultureInfo.InvariantCulture));
                 //---
-                writer.WriteLine("XS Rating Curve= " + RatingCurve[0].ToString("0") + " ," + RatingCurve[1].ToString("0"));
+                writer.WriteLine("XS Rating Curve= " + RatingCurve[0].ToString("0", CultureInfo.InvariantCulture) + " ," + RatingCurve[1].ToString("0", CultureInfo.InvariantCulture));
                 //---
                 if(SedElev != 0 || (nBlockObs > 0 && iProgramVersion >= 500)  )
                 {
-                   writer.WriteLine("Sediment Elevation=" + SedElev.ToString("0.###"));
+                   writer.WriteLine("Sediment Elevation=" + SedElev.ToString("0.###", CultureInfo.InvariantCulture));
                 }
                 //---
                 if (nVert_n_Elev > 0)
@@ -768,7 +768,7 @@ namespace EvnoMex
                     //---
                     for (j1 = 0; j1 < nVert_n_Sta; j1++)
                     {
-                        writer.WriteLine("Vertical n for Station=" + Vert_n_Sta[j1].ToString("0.###"));
+                        writer.WriteLine("Vertical n for Station=" + Vert_n_Sta[j1].ToString("0.###", CultureInfo.InvariantCulture));
                         for (int j0 = 0; j0 < nVert_n_Elev; j0 += 10)
                         {
                             s = "";
@@ -783,25 +783,25 @@ namespace EvnoMex
                 //---
                 if (HTab.Max() != 0)
                 {
-                    writer.WriteLine("XS HTab Starting El and Incr=" + HTab[0].ToString("0.#####") + "," + 
-                        HTab[1].ToString("0.###") + ", " + HTab[2].ToString("0.###") + " ");
+                    writer.WriteLine("XS HTab Starting El and Incr=" + HTab[0].ToString("0.#####", CultureInfo.InvariantCulture) + "," + 
+                        HTab[1].ToString("0.###", CultureInfo.InvariantCulture) + ", " + HTab[2].ToString("0.###", CultureInfo.InvariantCulture) + " ");
                 }
                 //---
                 if(iProgramVersion >=500)
-                    writer.WriteLine("XS HTab Horizontal Distribution= " + HTabDist[0].ToString("0") + " , " + 
-                        HTabDist[1].ToString("0") + " , " + HTabDist[2].ToString("0") + " ");
+                    writer.WriteLine("XS HTab Horizontal Distribution= " + HTabDist[0].ToString("0", CultureInfo.InvariantCulture) + " , " + 
+                        HTabDist[1].ToString("0", CultureInfo.InvariantCulture) + " , " + HTabDist[2].ToString("0", CultureInfo.InvariantCulture) + " ");
                 //---
                 if (SkewAngle > 0)
-                    writer.WriteLine("Skew Angle= " + SkewAngle.ToString("0.###"));
+                    writer.WriteLine("Skew Angle= " + SkewAngle.ToString("0.###", CultureInfo.InvariantCulture));
                 //---
                 if (PilotChannel.Max() != 0)
-                    writer.WriteLine("Pilot Channel=" + PilotChannel[0].ToString("0.#######") + "," + 
-                        PilotChannel[1].ToString("0.###") + "," + PilotChannel[2].ToString("0.###"));
+                    writer.WriteLine("Pilot Channel=" + PilotChannel[0].ToString("0.#######", CultureInfo.InvariantCulture) + "," + 
+                        PilotChannel[1].ToString("0.###", CultureInfo.InvariantCulture) + "," + PilotChannel[2].ToString("0.###", CultureInfo.InvariantCulture));
                 //---
                 if (MinorLossCoeff != 0)
-                    writer.WriteLine("Minor Loss Coefficient=" + MinorLossCoeff.ToString("0.#######"));
+                    writer.WriteLine("Minor Loss Coefficient=" + MinorLossCoeff.ToString("0.#######", CultureInfo.InvariantCulture));
                 //---
-                writer.WriteLine("Exp/Cntr=" + ExpCntr[0].ToString("0.###") + "," + ExpCntr[1].ToString("0.###"));
+                writer.WriteLine("Exp/Cntr=" + ExpCntr[0].ToString("0.###", CultureInfo.InvariantCulture) + "," + ExpCntr[1].ToString("0.###", CultureInfo.InvariantCulture));
                 // The blank line closes the cross-section record.
                 writer.WriteLine();
                 //---
