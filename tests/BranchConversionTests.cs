@@ -195,6 +195,12 @@ public class BranchConversionTests
         conn.GetM11Branch("Weir1", "T", 10, 2, 2, View, 0.1, sa, 2);
         Assert.Equal(new[] { 199.0, 201 }, conn.Br.Px);
         Assert.Equal(200, conn.Br.Py[0], 9);
+        // A line from (10,10) to (30,30) turns the branch across it, from north-west to south-east.
+        conn.XLine = new double[] { 10, 30 };
+        conn.YLine = new double[] { 10, 30 };
+        conn.GetM11Branch("Weir1", "T", 10, 2, 2, View, 0.1, sa, 2);
+        double h = Math.Round(Math.Sqrt(0.5), 9);
+        Assert.Equal(new[] { 200 - h, 200 + h, 200 + h, 200 - h }, conn.Br.Px.Concat(conn.Br.Py).Select(v => Math.Round(v, 9)));
         br = conn.Br;
         Assert.Equal(1, conn.ChainageStr);
         Assert.Equal((true, "SA_Pond", 132.0), (br.OkConnUp, br.BranchNameConnUp, br.BranchChainConnUp));
