@@ -233,7 +233,7 @@ public class GeometryFileTests
         var c = RoundTrip("Connection=",
             (rd, s1) => { var x = new HECRAS4p10_Connection(); Ok(x.Read(rd, s1, ref bytes, Version)); return x; }, (x, w) => x.Write(w, Version));
 
-        Assert.Equal(("Link", "Spill link"), (c.Name, c.Desc));
+        Assert.Equal(("Link", "Spill link, north bank"), (c.Name, c.Desc));
         Assert.Equal(new[] { 10.0, 30 }, c.XLine);
         Assert.Equal(("Pond", "Lower", "Creek", "50"), (c.SAUp, c.ReDn, c.RiDn, c.RSDn));
         Assert.Equal((0, 1f, 0.025f), (c.CW_Is_Ogee, c.CW_Design_EG, c.SimpleSpillNegCoef));
@@ -242,6 +242,23 @@ public class GeometryFileTests
         Assert.Equal((1, 0.2f, 0.1f), (c.nCW_Culvs, c.CW_CulvBottomDepth[0], c.CW_CulvDepthBlocked[0]));
         Assert.Equal((1, "Gate3"), (c.nGates, c.GateParam[0][0]));
         Assert.Equal((106f, 105f, 50f), (c.C_HTab_HWMax, c.C_HTab_TWMax, c.C_HTab_MaxFlow));
+    }
+
+    [Fact]
+    public void ConnectionWithHTabBeforeItsStationsCulvertAndGate()
+    {
+        // As the 4.1 records hold it: the HTab lines right after the weir profile, and a station
+        // line with one field.
+        string[] lines = Block("Connection=").Split('\n');
+        int hw = Array.FindIndex(lines, l => l.StartsWith("Conn Weir HW")), htab = Array.FindIndex(lines, l => l.StartsWith("Conn HTab"));
+        lines[hw] = "Conn Weir HW RS Station=         150";
+        string text = string.Join("\n", lines[..hw].Concat(lines[htab..(htab + 3)]).Concat(lines[hw..htab]).Concat(lines[(htab + 3)..]));
+        using var reader = RecordReadTests.Reader(text);
+        var c = new HECRAS4p10_Connection();
+        Ok(c.Read(reader, reader.ReadLine(), ref bytes, Version));
+
+        Assert.Equal((1, 1, 50f), (c.nCW_Culvs, c.nGates, c.C_HTab_MaxFlow));
+        Assert.Contains("Conn Weir HW RS Station=150     ,\n", RecordReadTests.Written(w => c.Write(w, Version)).ReplaceLineEndings("\n"));
     }
 
     [Fact]

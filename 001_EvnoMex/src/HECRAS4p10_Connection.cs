@@ -549,7 +549,7 @@ namespace EvnoMex
                 int lenCulvParam = 15;
                 // These labels can come in any order and may repeat. The loop below consumes them
                 // until a line matches none of them.
-                slabels = new string[lenWeirParam + 1] { "Conn Weir HW RS Station", "Conn Weir TW RS Station", "Connection Culv", "Conn Culv Bottom Depth", "Conn Culv Depth Blocked", "Conn Gate Name Wd,H,Inv,GCoef,Exp_T,Exp_O,Exp_H,Type,WCoef,Is_Ogee,SpillHt,DesHd,#Openings" };
+                slabels = new string[lenWeirParam + 4] { "Conn Weir HW RS Station", "Conn Weir TW RS Station", "Connection Culv", "Conn Culv Bottom Depth", "Conn Culv Depth Blocked", "Conn Gate Name Wd,H,Inv,GCoef,Exp_T,Exp_O,Exp_H,Type,WCoef,Is_Ogee,SpillHt,DesHd,#Openings", "Conn HTab HWMax", "Conn HTab TWMax", "Conn HTab MaxFlow" };
                 bool OkAgain = true;
                 while (OkAgain)
                 {
@@ -653,6 +653,14 @@ namespace EvnoMex
                             count += 10;
                         }
                         nGates++;
+                    }
+                    else if (sb[6] || sb[7] || sb[8])
+                    {
+                        // HTab limits may also come before the stations, culverts and gates, as
+                        // in the 4.0 and 4.1 records above.
+                        fOk = HECRAS4p10_File.ReadValuesAfterLabel(reader, errsMisc, s1, ref s1, true, ref line, ref extraLabelsOffAllowed, 1, out fields, out ff, ref fnRet, ref bytesCount);
+                        if (!fOk) return fnRet;
+                        if (sb[6]) C_HTab_HWMax = ff[0]; else if (sb[7]) C_HTab_TWMax = ff[0]; else C_HTab_MaxFlow = ff[0];
                     }
                     else OkAgain = false;
                 }
@@ -790,9 +798,9 @@ namespace EvnoMex
                     string s2;
                     // A non-empty name is padded to 8 characters. An empty one adds no padding.
                     if (CW_HW_RS_StaN.Length > 0) s2 = CW_HW_RS_StaN.PadRight(8); else s2 = CW_HW_RS_StaN;
-                    writer.WriteLine("Conn Weir HW RS Station=" + s2 + "," + CW_HW_RS_Sta[1].ToString("0.#####", CultureInfo.InvariantCulture));
+                    writer.WriteLine("Conn Weir HW RS Station=" + s2 + "," + HECRAS4p10_File.ValueToString(CW_HW_RS_Sta[1]));
                     if (CW_TW_RS_StaN.Length > 0) s2 = CW_TW_RS_StaN.PadRight(8); else s2 = CW_TW_RS_StaN;
-                    writer.WriteLine("Conn Weir TW RS Station=" + s2 + "," + CW_TW_RS_Sta[1].ToString("0.#####", CultureInfo.InvariantCulture));
+                    writer.WriteLine("Conn Weir TW RS Station=" + s2 + "," + HECRAS4p10_File.ValueToString(CW_TW_RS_Sta[1]));
                 }
                 for (int i = 0; i < nCW_Culvs; i++)
                 {

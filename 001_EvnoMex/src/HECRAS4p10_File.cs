@@ -41,13 +41,22 @@ namespace EvnoMex
 
         /// <summary>
         /// Reads the comma-separated values of a labelled line into exactly n trimmed fields
-        /// (missing ones empty, extra ones dropped). With found set, lineLabel was already matched
-        /// by ReadStringAfterEq: its values are the text after its first '=' and label is not
-        /// checked. Otherwise the pending or next line must start with label, and the values follow
-        /// it; if not, a message naming descr is added and false is returned.
+        /// (missing ones empty, extra ones dropped); a single text value (n = 1) is the whole text,
+        /// commas and all. With found set, lineLabel was already matched by ReadStringAfterEq: its
+        /// values are the text after its first '=' and label is not checked. Otherwise the pending
+        /// or next line must start with label, and the values follow it; if not, a message naming
+        /// descr is added and false is returned.
         /// </summary>
         public static bool ReadValuesAfterLabel(StreamReader reader, string descr, string label, ref string lineLabel,
             bool found, ref string line, ref bool pending, int n, out string[] sValues, ref string msg, ref long bytesCount)
+        {
+            return ReadFieldsAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n, n > 1,
+                out sValues, ref msg, ref bytesCount);
+        }
+
+        static bool ReadFieldsAfterLabel(StreamReader reader, string descr, string label, ref string lineLabel,
+            bool found, ref string line, ref bool pending, int n, bool split, out string[] sValues, ref string msg,
+            ref long bytesCount)
         {
             sValues = new string[n];
             string text;
@@ -68,7 +77,7 @@ namespace EvnoMex
                 }
                 text = lineLabel.Substring(label.Length);
             }
-            string[] fields = text.Split(',');
+            string[] fields = split ? text.Split(',') : new[] { text };
             for (int i = 0; i < n; i++)
                 sValues[i] = i < fields.Length ? fields[i].Trim() : "";
             return true;
@@ -79,7 +88,7 @@ namespace EvnoMex
             bool found, ref string line, ref bool pending, int n, out string[] sValues, out float[] values, ref string msg,
             ref long bytesCount)
         {
-            bool ok = ReadValuesAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n,
+            bool ok = ReadFieldsAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n, true,
                 out sValues, ref msg, ref bytesCount);
             values = ok ? ParseFloats(sValues, descr, ref msg) : new float[n];
             return ok;
@@ -90,7 +99,7 @@ namespace EvnoMex
             bool found, ref string line, ref bool pending, int n, out string[] sValues, out double[] values, ref string msg,
             ref long bytesCount)
         {
-            bool ok = ReadValuesAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n,
+            bool ok = ReadFieldsAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n, true,
                 out sValues, ref msg, ref bytesCount);
             values = ok ? ParseDoubles(sValues, descr, ref msg) : new double[n];
             return ok;
@@ -101,7 +110,7 @@ namespace EvnoMex
             bool found, ref string line, ref bool pending, int n, out string[] sValues, out int[] values, ref string msg,
             ref long bytesCount)
         {
-            bool ok = ReadValuesAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n,
+            bool ok = ReadFieldsAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n, true,
                 out sValues, ref msg, ref bytesCount);
             values = new int[n];
             for (int i = 0; ok && i < n; i++)
@@ -115,7 +124,7 @@ namespace EvnoMex
             bool found, ref string line, ref bool pending, int n, out string[] sValues, out bool[] values, ref string msg,
             ref long bytesCount)
         {
-            bool ok = ReadValuesAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n,
+            bool ok = ReadFieldsAfterLabel(reader, descr, label, ref lineLabel, found, ref line, ref pending, n, true,
                 out sValues, ref msg, ref bytesCount);
             values = ok ? ParseBools(sValues) : new bool[n];
             return ok;

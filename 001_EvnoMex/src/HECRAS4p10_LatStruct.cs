@@ -560,10 +560,10 @@ namespace EvnoMex
                 {
                     // LW HW Elev
                     string name = this.LW_HW_RS_StaN.Length > 0 ? this.LW_HW_RS_StaN.PadRight(8) : this.LW_HW_RS_StaN;
-                    writer.WriteLine("Lateral Weir HW RS Station=" + name + "," + this.LW_HW_RS_Sta[1].ToString("0.#####", CultureInfo.InvariantCulture));
+                    writer.WriteLine("Lateral Weir HW RS Station=" + name + "," + HECRAS4p10_File.ValueToString(this.LW_HW_RS_Sta[1]));
                     // LW TW Elev
                     string name1 = this.LW_TW_RS_StaN.Length > 0 ? this.LW_TW_RS_StaN.PadRight(8) : this.LW_TW_RS_StaN;
-                    writer.WriteLine("Lateral Weir TW RS Station=" + name1 + "," + this.LW_TW_RS_Sta[1].ToString("0.#####", CultureInfo.InvariantCulture));
+                    writer.WriteLine("Lateral Weir TW RS Station=" + name1 + "," + HECRAS4p10_File.ValueToString(this.LW_TW_RS_Sta[1]));
                 }
 
                 for (int k = 0; k < this.nLW_Culvs; k++)
