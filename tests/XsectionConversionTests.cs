@@ -193,6 +193,10 @@ public class XsectionConversionTests
             Assert.Equal(expected[op], elev);
         }
 
+        // Only the first nStaElev2 stations count: a spare slot (station 0) beyond them adds none.
+        Assert.Equal(3, HECRAS4p10_Xsection.CombineProfiles(new float[] { 10, 20 }, e1, 2, new float[] { 15, 0 }, e2, 1, 0.01f, 0, out var sta3, out _));
+        Assert.Equal(new float[] { 10, 15, 20 }, sta3);
+
         Assert.True(HECRAS4p10_Xsection.CompareProfiles(s1, e1, 2, new[] { 0.005f, 10 }, new[] { 0, 9.995f }, 2, 0.01f));
         Assert.False(HECRAS4p10_Xsection.CompareProfiles(s1, e1, 2, new[] { 0, 10f }, new[] { 0, 9.9f }, 2, 0.01f));
         Assert.False(HECRAS4p10_Xsection.CompareProfiles(s1, e1, 2, s1, e1, 1, 0.01f));
