@@ -1472,10 +1472,10 @@ namespace EvnoMex
             float[] xa, int nXZa, bool okExtrap, out float[] xn, out float[] zn, out int nXZn)
         {
             // Assumes x and xa are ascending. The first nXZa stations of xa are deduplicated first.
-            // Added stations equal to an existing station are skipped. Stations outside the x range are kept only when
-            // okExtrap is set, and then they take the end elevation. Example: x {0,10}, z {0,10}
-            // and xa {-5,5} give {-5:0, 0:0, 5:5, 10:10} with okExtrap, and {0:0, 5:5, 10:10}
-            // without it.
+            // Added stations equal to an existing station are skipped. Stations outside the x range
+            // are kept only when okExtrap is set, and then they take the end elevation. Example:
+            // x {0,10}, z {0,10} and xa {-5,5} give {-5:0, 0:0, 5:5, 10:10} with okExtrap, and
+            // {0:0, 5:5, 10:10} without it.
             float[] xa0 = Math1D.DeleteRepeated(Math1D.Copy(xa, 0, nXZa - 1), 0);
             int nXZa0 = xa0.Length;
             // Sized for the worst case, where every added station is new. The arrays are trimmed
