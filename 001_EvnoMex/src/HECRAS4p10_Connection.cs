@@ -656,38 +656,14 @@ namespace EvnoMex
                     }
                     else if (sb[6] || sb[7] || sb[8])
                     {
-                        // HTab limits may also come before the stations, culverts and gates, as
-                        // in the 4.0 and 4.1 records above.
-                        fOk = HECRAS4p10_File.ReadValuesAfterLabel(reader, errsMisc, s1, ref s1, true, ref line, ref extraLabelsOffAllowed, 1, out fields, out ff, ref fnRet, ref bytesCount);
+                        // HTab limits come after the gates as Write puts them, or before the
+                        // stations, culverts and gates as in the 4.0 and 4.1 records above.
+                        int h = sb[6] ? 6 : sb[7] ? 7 : 8;
+                        fOk = HECRAS4p10_File.ReadValuesAfterLabel(reader, errsMisc, slabels[h] + "=", ref s1, true, ref line, ref extraLabelsOffAllowed, 1, out fields, out ff, ref fnRet, ref bytesCount);
                         if (!fOk) return fnRet;
-                        if (sb[6]) C_HTab_HWMax = ff[0]; else if (sb[7]) C_HTab_TWMax = ff[0]; else C_HTab_MaxFlow = ff[0];
+                        if (h == 6) C_HTab_HWMax = ff[0]; else if (h == 7) C_HTab_TWMax = ff[0]; else C_HTab_MaxFlow = ff[0];
                     }
                     else OkAgain = false;
-                }
-
-                // Optional HTab limits, chained the same way as the weir options above.
-                slabels = new string[3] { "Conn HTab HWMax", "Conn HTab TWMax", "Conn HTab MaxFlow" };
-                sb = HECRAS4p10_File.ReadStringAfterEq(reader, slabels, out s1, ref line, ref extraLabelsOffAllowed, ref bytesCount);
-                if (sb[0])
-                {
-                    fOk = HECRAS4p10_File.ReadValuesAfterLabel(reader, errsMisc, slabels[0] + "=", ref s1, sb[0], ref line, ref extraLabelsOffAllowed, 1, out fields, out ff, ref fnRet, ref bytesCount);
-                    if (!fOk) return fnRet;
-                    C_HTab_HWMax = ff[0];
-                    sb = HECRAS4p10_File.ReadStringAfterEq(reader, slabels, out s1, ref line, ref extraLabelsOffAllowed, ref bytesCount);
-                }
-                if (sb[1])
-                {
-                    fOk = HECRAS4p10_File.ReadValuesAfterLabel(reader, errsMisc, slabels[1] + "=", ref s1, sb[1], ref line, ref extraLabelsOffAllowed, 1, out fields, out ff, ref fnRet, ref bytesCount);
-                    if (!fOk) return fnRet;
-                    C_HTab_TWMax = ff[0];
-                    sb = HECRAS4p10_File.ReadStringAfterEq(reader, slabels, out s1, ref line, ref extraLabelsOffAllowed, ref bytesCount);
-                }
-                if (sb[2])
-                {
-                    fOk = HECRAS4p10_File.ReadValuesAfterLabel(reader, errsMisc, slabels[2] + "=", ref s1, sb[2], ref line, ref extraLabelsOffAllowed, 1, out fields, out ff, ref fnRet, ref bytesCount);
-                    if (!fOk) return fnRet;
-                    C_HTab_MaxFlow = ff[0];
-                    sb = HECRAS4p10_File.ReadStringAfterEq(reader, slabels, out s1, ref line, ref extraLabelsOffAllowed, ref bytesCount);
                 }
             }
             catch (Exception exc)
